@@ -1,0 +1,31 @@
+using System;
+using TrueAPIAdapter;
+
+namespace TrueAPIPrivateAdapter
+{
+    /// <summary>
+    /// Adds no members of its own. It exists so TA_Context values can be used where the TrueSync
+    /// types expect TAP_Context.
+    /// </summary>
+    public class TAP_Context : TA_Context
+    {
+        public TAP_Context(TA_Context ta_Context)
+            :base(ta_Context)
+        {
+        }
+        public TAP_Context(ref UInt32 ta_Handle)
+            :base(ref ta_Handle) 
+        {
+        }
+
+        /// <summary>
+        /// This always builds a new wrapper, so the result is never the same reference as the
+        /// argument.
+        /// </summary>
+        public static implicit operator TAP_Context(TA_Context ta_Context)
+        {
+            TAP_Context ctx = new TAP_Context(ta_Context);
+            return ctx;
+        }
+    }
+}
