@@ -2,7 +2,12 @@ using NativeAPI;
 using System;
 using System.Runtime.InteropServices;
 using System.Security;
+using TrueAPIAdapter;
 using TrueAPIPrivateAdapter.TrueSync;
+using TA_Context = TrueAPIAdapter.NativeAPI.TA_Context;
+using TA_Identity = TrueAPIAdapter.NativeAPI.TA_Identity;
+
+namespace NativeAPI;
 
 /// <summary>
 /// Declares the native entry points of TA-SharedLib.dll and routes native sync callbacks back to
@@ -29,6 +34,13 @@ internal class Module1
 	[SuppressUnmanagedCodeSecurity]
 	[DllImport("TA-SharedLib.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = false, EntryPoint = "C_TA_Sync_Synchronize")]
 	public static extern unsafe short TA_Sync_Synchronize(uint p0, TA_SyncObjArray* p1);
+
+	/// <summary>
+	/// Opens a sync session of an identity; the service calls p1 with p2 as its context.
+	/// </summary>
+	[SuppressUnmanagedCodeSecurity]
+	[DllImport("TA-SharedLib.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = false, EntryPoint = "C_TA_Sync_Open")]
+	public static extern unsafe short TA_Sync_Open(TA_Identity* p0, IntPtr p1, void* p2, uint* p3);
 
 	[SuppressUnmanagedCodeSecurity]
 	[DllImport("TA-SharedLib.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = false, EntryPoint = "C_TA_Sync_Analyze")]
@@ -77,5 +89,40 @@ internal class Module1
 		// Returning true when no session matches the context lets the native sync continue instead
 		// of stopping on an unknown or already removed session.
 		return true;
+	}
+
+	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	private unsafe delegate bool SyncCallback(TA_SyncCallback type, void* pParam, void* pContext);
+
+	/// <summary>
+	/// Static field keeps the delegate alive while the native side holds its pointer.
+	/// </summary>
+	private static unsafe readonly SyncCallback mSyncCallback = new SyncCallback(DispatchSyncCallback);
+	internal static readonly IntPtr mSyncCallbackPtr = Marshal.GetFunctionPointerForDelegate(mSyncCallback);
+
+	/// <summary>
+	/// Native-style allocation over the process heap; delete and memset accept null.
+	/// </summary>
+	internal static unsafe void* @new(ulong size)
+	{
+		return Marshal.AllocHGlobal(new IntPtr((long)size)).ToPointer();
+	}
+
+	internal static unsafe void delete(void* p)
+	{
+		if (p != null)
+		{
+			Marshal.FreeHGlobal(new IntPtr(p));
+		}
+	}
+
+	internal static unsafe void memset(void* p, int value, ulong size)
+	{
+		byte* b = (byte*)p;
+		for (ulong i = 0; b != null && i < size; i++)
+		{
+			b[i] = (byte)value;
+		}
 	}
 }

@@ -19,10 +19,10 @@ namespace TrueAPIPrivateAdapter
         }
 
         /// <summary>
-        /// This always builds a new wrapper, so the result is never the same reference as the
-        /// argument.
+        /// A method, as C# allows no conversion from the base class. This always builds a new
+        /// wrapper, so the result is never the same reference as the argument.
         /// </summary>
-        public static implicit operator TAP_Context(TA_Context ta_Context)
+        public static TAP_Context op_Implicit(TA_Context ta_Context)
         {
             TAP_Context ctx = new TAP_Context(ta_Context);
             return ctx;

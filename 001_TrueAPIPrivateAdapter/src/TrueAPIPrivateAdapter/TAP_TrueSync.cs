@@ -35,10 +35,10 @@ namespace TrueAPIPrivateAdapter
             public unsafe TAP_SyncObjInfo(NativeAPI.TA_SyncObjInfo* pNative) : base(pNative, false)
             {}
 
-            public unsafe TAP_SyncState State
+            public unsafe TAP_SyncObjState State
             {
                 // Reads the first 32-bit field of the native record as the state.
-                get { TAP_SyncState retVal = ((TAP_SyncState)(*(int*)mpNative)); return retVal; }
+                get { TAP_SyncObjState retVal = ((TAP_SyncObjState)(*(int*)mpNative)); return retVal; }
             }
 
             public bool IsNew
@@ -232,6 +232,20 @@ namespace TrueAPIPrivateAdapter
             }
             
             /// <summary>
+            /// Builds the native array of the objects to synchronize; the session owns it until Free.
+            /// </summary>
+            public unsafe TAP_SyncObjArray Analyze(TAP_SyncClass syncClass)
+            {
+                NativeAPI.TA_SyncObjArray* pObjects = null;
+                Int16 nRetVal = NativeAPI.Module1.TA_Sync_Analyze(mSession, &pObjects, (UInt32)syncClass);
+                if (nRetVal < 0)
+                {
+                    throw new TA_Exception(nRetVal);
+                }
+                return new TAP_SyncObjArray(pObjects);
+            }
+
+            /// <summary>
             /// objects must not be null, because GetPtr is called on it directly.
             /// </summary>
             [return: MarshalAs(UnmanagedType.U1)]
@@ -346,6 +360,25 @@ namespace TrueAPIPrivateAdapter
             public TAP_TrueSync(TAP_Identity identity)
             {
                 mIdentity = identity;
+            }
+
+            /// <summary>
+            /// Opens a sync session of the identity; the service reaches the session's Callback
+            /// through Module1.DispatchSyncCallback, keyed by the session's Key.
+            /// </summary>
+            public unsafe TAP_SyncSession Open(CallbackEventHandler callback)
+            {
+                TAP_SyncSession session = new TAP_SyncSession(0, callback);
+                TrueAPIAdapter.NativeAPI.TA_Identity id;
+                id.Handle = mIdentity.RawHandle;
+                UInt32 h = 0;
+                Int16 nRetVal = NativeAPI.Module1.TA_Sync_Open(&id, NativeAPI.Module1.mSyncCallbackPtr, (void*)session.Key, &h);
+                if (nRetVal < 0)
+                {
+                    throw new TA_Exception(nRetVal);
+                }
+                session.SetSession(h);
+                return session;
             }
         }
         

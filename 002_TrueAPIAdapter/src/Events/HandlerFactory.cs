@@ -103,7 +103,7 @@ namespace TrueAPIAdapter.Events {
                 ec = new IntPtr(pEventContext);
                 
                 h.OnEvent(ec, (Events.TA_Event_Kind) eventKind, option);
-            } catch(Events.TA_Exception caughtTex) {
+            } catch(TrueAPIAdapter.TA_Exception caughtTex) {
                 tex = caughtTex;
                 // The handler's error code goes back to the API; state updates below are skipped
                 // for this event.
@@ -160,6 +160,15 @@ namespace TrueAPIAdapter.Events {
         /// </summary>
         private static unsafe readonly ActionHandlerCallback mActionHandler = new ActionHandlerCallback(GlobalActionHandler);
         internal static readonly IntPtr mGlobalActionPtr = Marshal.GetFunctionPointerForDelegate(mActionHandler);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        unsafe delegate Int16 EventHandlerCallback(NativeAPI.TA_Context* pContext, void* pEventContext, NativeAPI.TA_Event_Kind eventKind, NativeAPI.tagTA_Option* pOption);
+
+        /// <summary>
+        /// Kept alive like the action handler; TA_TrueAPI registers it with the API when it opens.
+        /// </summary>
+        private static unsafe readonly EventHandlerCallback mEventHandler = new EventHandlerCallback(GlobalEventHandler);
+        internal static readonly IntPtr mGlobalEventPtr = Marshal.GetFunctionPointerForDelegate(mEventHandler);
 
         protected static readonly System.Collections.Generic.Dictionary<UInt32, HandlerFactory> mFactoryMap = new Dictionary<uint, HandlerFactory>();
         protected readonly System.Collections.Generic.Dictionary<IntPtr, Handler> mHandlerMap = new Dictionary<IntPtr, Handler>();

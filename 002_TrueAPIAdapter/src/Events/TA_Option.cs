@@ -64,9 +64,8 @@ namespace TrueAPIAdapter.Events {
 				}
 				break;
 			case TA_Type_Kind.TA_Type_Ptr:
-				// Only 32 bits are read, so on a 64-bit process the upper half of the pointer is
-				// lost.
-				IntPtr p = new IntPtr(*(Int32*)((Byte*)pOption + 8));
+				// The full pointer is read, as wide as the process.
+				IntPtr p = *(IntPtr*)((Byte*)pOption + 8);
   				mValue = p; 
 				break;
 			case TA_Type_Kind.TA_Type_UTF8:
