@@ -225,7 +225,7 @@ namespace ProfileManagement
                 SecurityIdentifier objSID = null;
                 string[] keys = null;
                 //Read the Account SIDs from the Registry.
-                if (m_objregservice.GetSubKeyNames(RegistryRoot.LocalMachine,
+                if (m_objregservice.GetSubKeyNames((int)RegistryRootKeys.HKLM,
                                                          "Software\\Microsoft\\Windows NT\\CurrentVersion\\ProfileList",
                                                          out keys)
                    )

@@ -70,14 +70,14 @@ namespace ProfileManagement
                                 ++lPosition;
                             }
 
-                            long headSizeValue = (((int)headSizeByteArray[7]) << 56) |
-                                                 (((int)headSizeByteArray[6]) << 48) |
-                                                 (((int)headSizeByteArray[5]) << 40) |
-                                                 (((int)headSizeByteArray[4]) << 32) |
-                                                 (((int)headSizeByteArray[3]) << 24) |
-                                                 (((int)headSizeByteArray[2]) << 16) |
-                                                 (((int)headSizeByteArray[1]) << 8) |
-                                                 ((int)headSizeByteArray[0]);
+                            long headSizeValue = (((long)headSizeByteArray[7]) << 56) |
+                                                 (((long)headSizeByteArray[6]) << 48) |
+                                                 (((long)headSizeByteArray[5]) << 40) |
+                                                 (((long)headSizeByteArray[4]) << 32) |
+                                                 (((long)headSizeByteArray[3]) << 24) |
+                                                 (((long)headSizeByteArray[2]) << 16) |
+                                                 (((long)headSizeByteArray[1]) << 8) |
+                                                 ((long)headSizeByteArray[0]);
                             m_objLogger.Trace("Head Size = ", headSizeValue.ToString());
 
                             byte[] majorVersionByteArray = new byte[4];
@@ -486,14 +486,14 @@ namespace ProfileManagement
                                 headSizeByteArray[i] = (byte)fs.ReadByte();
                                 ++lPosition;
                             }
-                            long headSizeValue = (((int)headSizeByteArray[7]) << 56) |
-                                                 (((int)headSizeByteArray[6]) << 48) |
-                                                 (((int)headSizeByteArray[5]) << 40) |
-                                                 (((int)headSizeByteArray[4]) << 32) |
-                                                 (((int)headSizeByteArray[3]) << 24) |
-                                                 (((int)headSizeByteArray[2]) << 16) |
-                                                 (((int)headSizeByteArray[1]) << 8) |
-                                                 ((int)headSizeByteArray[0]);
+                            long headSizeValue = (((long)headSizeByteArray[7]) << 56) |
+                                                 (((long)headSizeByteArray[6]) << 48) |
+                                                 (((long)headSizeByteArray[5]) << 40) |
+                                                 (((long)headSizeByteArray[4]) << 32) |
+                                                 (((long)headSizeByteArray[3]) << 24) |
+                                                 (((long)headSizeByteArray[2]) << 16) |
+                                                 (((long)headSizeByteArray[1]) << 8) |
+                                                 ((long)headSizeByteArray[0]);
                             m_objLogger.Trace("Head Size = ", headSizeValue.ToString());
 
                             byte[] majorVersionByteArray = new byte[4];
@@ -602,14 +602,14 @@ namespace ProfileManagement
                                 bufferSizeByteArray[i] = (byte)fs.ReadByte();
                                 ++lPosition;
                             }
-                            long bufferSizeValue = (((int)bufferSizeByteArray[7]) << 56) |
-                                                   (((int)bufferSizeByteArray[6]) << 48) |
-                                                   (((int)bufferSizeByteArray[5]) << 40) |
-                                                   (((int)bufferSizeByteArray[4]) << 32) |
-                                                   (((int)bufferSizeByteArray[3]) << 24) |
-                                                   (((int)bufferSizeByteArray[2]) << 16) |
-                                                   (((int)bufferSizeByteArray[1]) << 8) |
-                                                   ((int)bufferSizeByteArray[0]);
+                            long bufferSizeValue = (((long)bufferSizeByteArray[7]) << 56) |
+                                                   (((long)bufferSizeByteArray[6]) << 48) |
+                                                   (((long)bufferSizeByteArray[5]) << 40) |
+                                                   (((long)bufferSizeByteArray[4]) << 32) |
+                                                   (((long)bufferSizeByteArray[3]) << 24) |
+                                                   (((long)bufferSizeByteArray[2]) << 16) |
+                                                   (((long)bufferSizeByteArray[1]) << 8) |
+                                                   ((long)bufferSizeByteArray[0]);
                             m_objLogger.Trace("MetaData Size = ", bufferSizeValue.ToString());
 
                             FileStreamUtilities fsUtilities = new FileStreamUtilities();
@@ -1806,13 +1806,6 @@ namespace ProfileManagement
                                                 {
                                                     objWDSWebsiteVersion.Name = (string)tempPropertyInfo.GetValue(obj_wdswebsite, null);
                                                 }
-                                                tempPropertyInfo = null;
-                                                tempPropertyInfo = websiteReftype.GetProperty("QLAccountName");
-                                                if ((null != tempPropertyInfo) &&
-                                                    (tempPropertyInfo.Name == "QLAccountName"))
-                                                {
-                                                    objWDSWebsiteVersion.QLAccountName = (string)tempPropertyInfo.GetValue(obj_wdswebsite, null);
-                                                }
 
                                                 objParameters1 = new ArrayList();
                                                 parametersArray = new object[] { objParameters1 };
@@ -1864,6 +1857,13 @@ namespace ProfileManagement
                                                             objWDSWebsiteVersion.AddProfile(objWDSProfileVersion);
                                                         }
                                                     }
+                                                }
+                                                tempPropertyInfo = null;
+                                                tempPropertyInfo = websiteReftype.GetProperty("QLAccountName");
+                                                if ((null != tempPropertyInfo) &&
+                                                    (tempPropertyInfo.Name == "QLAccountName"))
+                                                {
+                                                    objWDSWebsiteVersion.QLAccountName = (string)tempPropertyInfo.GetValue(obj_wdswebsite, null);
                                                 }
                                                 objProfilePreVersion.WDSUser.AddWebsite(objWDSWebsiteVersion);
                                             }
@@ -2187,7 +2187,6 @@ namespace ProfileManagement
                                 {
                                     websiteTemp.Domain = website;
                                 }
-                                websiteTemp.SOAccount = website2.QLAccountName;
 
                                 if (1 == website2.GetAllProfiles(out profilesV2List))
                                 {
@@ -2220,6 +2219,7 @@ namespace ProfileManagement
                                     }
                                 }
 
+                                websiteTemp.SOAccount = website2.QLAccountName;
                                 ProfileV3.WDSUser.AddWebsite(websiteTemp);
                             }
 

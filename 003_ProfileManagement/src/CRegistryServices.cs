@@ -59,19 +59,19 @@ namespace ProfileManagement
 				// stays "".
 				switch(iRootKey)
 				{
-					case (int) ROOT_KEY.HKEY_LOCAL_MACHINE:
+					case (int) RegistryRootKeys.HKLM:
 					{
 						regkey = Registry.LocalMachine;
 						subkey = regkey.OpenSubKey(keyname);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CURRENT_USER:
+					case (int) RegistryRootKeys.HKCU:
 					{
 						regkey = Registry.CurrentUser;
 						subkey = regkey.OpenSubKey(keyname);
 						break;
 					};
-					case (int) ROOT_KEY.HKEY_CLASS_ROOT:
+					case (int) RegistryRootKeys.HKCR:
 					{
 						regkey = Registry.ClassesRoot;
 						subkey = regkey.OpenSubKey(keyname);
@@ -108,13 +108,13 @@ namespace ProfileManagement
 				// Only HKLM and HKCU are handled; ClassesRoot and any other root do nothing here.
 				switch(iRootKey)
 				{
-					case (int) ROOT_KEY.HKEY_LOCAL_MACHINE:
+					case (int) RegistryRootKeys.HKLM:
 					{
 						regkey = Registry.LocalMachine;
 						subkey = regkey.OpenSubKey(keyname,true);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CURRENT_USER:
+					case (int) RegistryRootKeys.HKCU:
 					{
 						regkey = Registry.CurrentUser;
 						subkey = regkey.OpenSubKey(keyname,true);
@@ -149,19 +149,19 @@ namespace ProfileManagement
 
 				switch(iRootKey)
 				{
-					case (int) ROOT_KEY.HKEY_LOCAL_MACHINE:
+					case (int) RegistryRootKeys.HKLM:
 					{
 						regkey = Registry.LocalMachine;
 						subkey = regkey.OpenSubKey(keyname);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CURRENT_USER:
+					case (int) RegistryRootKeys.HKCU:
 					{
 						regkey = Registry.CurrentUser;
 						subkey = regkey.OpenSubKey(keyname);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CLASS_ROOT:
+					case (int) RegistryRootKeys.HKCR:
 					{
 						regkey = Registry.ClassesRoot;
 						subkey = regkey.OpenSubKey(keyname);
@@ -202,13 +202,13 @@ namespace ProfileManagement
 				// ClassesRoot is not handled here, so deleting under it silently does nothing.
 				switch(iRootKey)
 				{
-					case(int) ROOT_KEY.HKEY_LOCAL_MACHINE:
+					case(int) RegistryRootKeys.HKLM:
 					{
 						regkey = Registry.LocalMachine;
 						subkey = regkey.OpenSubKey(keyname, true);
 						break;
 					}
-					case(int) ROOT_KEY.HKEY_CURRENT_USER:
+					case(int) RegistryRootKeys.HKCU:
 					{
 						regkey = Registry.CurrentUser;
 						subkey = regkey.OpenSubKey(keyname, true);
@@ -248,19 +248,19 @@ namespace ProfileManagement
 
 				switch(iRootKey)
 				{
-					case (int) ROOT_KEY.HKEY_LOCAL_MACHINE:
+					case (int) RegistryRootKeys.HKLM:
 					{
 						regroot = Registry.LocalMachine;
 						regkey = regroot.OpenSubKey(keyname);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CURRENT_USER:
+					case (int) RegistryRootKeys.HKCU:
 					{
 						regroot = Registry.CurrentUser;
 						regkey = regroot.OpenSubKey(keyname);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CLASS_ROOT:
+					case (int) RegistryRootKeys.HKCR:
 					{
 						regroot = Registry.ClassesRoot;
 						regkey = regroot.OpenSubKey(keyname);
@@ -305,13 +305,13 @@ namespace ProfileManagement
 
 				switch(iRootKey)
 				{
-					case (int) ROOT_KEY.HKEY_LOCAL_MACHINE:
+					case (int) RegistryRootKeys.HKLM:
 					{
 						regkey = Registry.LocalMachine;
 						subkey = regkey.OpenSubKey(keyname,true);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CURRENT_USER:
+					case (int) RegistryRootKeys.HKCU:
 					{
 						regkey = Registry.CurrentUser;
 						subkey = regkey.OpenSubKey(keyname,true);
@@ -350,19 +350,19 @@ namespace ProfileManagement
 
 				switch(iRootKey)
 				{
-					case (int) ROOT_KEY.HKEY_LOCAL_MACHINE:
+					case (int) RegistryRootKeys.HKLM:
 					{
 						regroot = Registry.LocalMachine;
 						regkey = regroot.OpenSubKey(keyname);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CURRENT_USER:
+					case (int) RegistryRootKeys.HKCU:
 					{
 						regroot = Registry.CurrentUser;
 						regkey = regroot.OpenSubKey(keyname);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CLASS_ROOT:
+					case (int) RegistryRootKeys.HKCR:
 					{
 						regroot = Registry.ClassesRoot;
 						regkey = regroot.OpenSubKey(keyname);
@@ -406,13 +406,13 @@ namespace ProfileManagement
 
 				switch(iRootKey)
 				{
-					case (int) ROOT_KEY.HKEY_LOCAL_MACHINE:
+					case (int) RegistryRootKeys.HKLM:
 					{
 						regkey = Registry.LocalMachine;
 						subkey = regkey.OpenSubKey(keyname,true);
 						break;
 					}
-					case (int) ROOT_KEY.HKEY_CURRENT_USER:
+					case (int) RegistryRootKeys.HKCU:
 					{
 						regkey = Registry.CurrentUser;
 						subkey = regkey.OpenSubKey(keyname,true);

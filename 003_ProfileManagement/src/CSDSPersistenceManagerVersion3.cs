@@ -703,8 +703,8 @@ namespace ProfileManagement
                 // convert google
                 if (QLData.QLIconUri == "/TrueSuite.Icons;component/ico/Google.ico")
                 {
-                    QL.Url = "http://www.gmail.com/";
-                    QL.FullAddr = "https://www.google.com/accounts/ServiceLogin?service=mail&passive=true&rm=false&continue=http://mail.google.com/mail/?ui=html&zy=l&bsv=1eic6yu9oa4y3&scc=1&ltmpl=default&ltmplcache=2";
+                    QL.Url = "http://www.google.com/";
+                    QL.FullAddr = "https://www.google.com/accounts/ServiceLogin";
 
                     bRet = true;
                 }
