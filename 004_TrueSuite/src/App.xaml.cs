@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using System.Globalization;
 using TrueSuite.Util;
-using TrueSuite.Provision;
 using System.Threading;
 using System.Diagnostics;
 
@@ -311,5 +310,95 @@ namespace TrueSuite
             return isDarkTheme;
         }
         public delegate void StyleChangedDelegate();
+
+        #region Updater
+        // The updater's screen (Dialogs.Updates) runs in CheckUpdate.exe, started by
+        // MainWindow.CheckSoftwareUpdate with "Scheduled" or by the updater itself, elevated, with
+        // "Elevated". Only one updater window may be visible at a time: the one holding this mutex.
+        private const string VisibleMutexName = "Singleton-TrueSuite5.0-UpdaterVisible";
+        private const string ElevatedAvatarEventName = "TrueSuite5.0-UpdaterElevatedVisible";
+        private static Mutex _visibleMutex;
+        private static bool _isVisibleMutexAcquired;
+
+        private static bool HasArgument(string name)
+        {
+            foreach (string arg in Environment.GetCommandLineArgs())
+            {
+                if (arg.Trim('"').StartsWith(name, StringComparison.OrdinalIgnoreCase))
+                    return true;
+            }
+            return false;
+        }
+
+        internal bool isScheduledInvoking()
+        {
+            return HasArgument("Scheduled");
+        }
+
+        internal bool isIpcInvoking()
+        {
+            return HasArgument("Ipc");
+        }
+
+        internal bool isElevatedInvoking()
+        {
+            return HasArgument("Elevated");
+        }
+
+        internal bool isAdmin()
+        {
+            System.Security.Principal.WindowsPrincipal principal =
+                new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent());
+            return principal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+        }
+
+        /// <summary>
+        /// True when this updater now owns the visible window (or already did).
+        /// </summary>
+        internal bool AcquireVisibleMutex()
+        {
+            if (_isVisibleMutexAcquired)
+                return true;
+            if (_visibleMutex == null)
+                _visibleMutex = new Mutex(false, VisibleMutexName);
+            try
+            {
+                _isVisibleMutexAcquired = _visibleMutex.WaitOne(0, false);
+            }
+            catch (AbandonedMutexException)
+            {
+                _isVisibleMutexAcquired = true;
+            }
+            return _isVisibleMutexAcquired;
+        }
+
+        internal void ReleaseVisibleMutex()
+        {
+            if (_isVisibleMutexAcquired)
+            {
+                _visibleMutex.ReleaseMutex();
+                _isVisibleMutexAcquired = false;
+            }
+        }
+
+        /// <summary>
+        /// Waits until the elevated updater says its window is up, or the time runs out.
+        /// </summary>
+        internal bool waitForVisibleElevatedAvatar(int milliseconds)
+        {
+            using (EventWaitHandle visible = new EventWaitHandle(false, EventResetMode.AutoReset, ElevatedAvatarEventName))
+            {
+                return visible.WaitOne(milliseconds, false);
+            }
+        }
+
+        internal void notifyElevatedAvatarVisible()
+        {
+            using (EventWaitHandle visible = new EventWaitHandle(false, EventResetMode.AutoReset, ElevatedAvatarEventName))
+            {
+                visible.Set();
+            }
+        }
+        #endregion
     }
 }

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Diagnostics;
 using System.Threading;
+using System.Windows.Threading;
 using TrueSuite.Util;
 using TrueSuite.Data;
 using Microsoft.Win32;
@@ -15,8 +16,6 @@ using Microsoft.Win32;
 using TrueSuite.Controls;
 using TrueSuite.Controls.Hand;
 using TrueSuite.Controls.QuickLaunch;
-using TrueSuite.Conversation;
-using TrueSuite.HotKey;
 using TrueSuite.Dialogs;
 using System.Collections.Generic;
 using System.Windows.Data;
@@ -329,7 +328,7 @@ namespace TrueSuite
         public void UpdateHCard()
         {
             //FullName is chang to 'First LastName'
-            Properties.Settings.Default.FullName = _trueAPI.GetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_PROPERTY_NAME);
+            Properties.Settings.Default.FullName = _trueAPI.GetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_FullName);
             // The name is split on the first comma and then on the first space. A separator at
             // position 0 or at the end counts as no split. Example: "Smith,John" gives FirstName
             // "Smith", LastName "John" and FullName "Smith John". "John Smith" gives "John" and
@@ -360,9 +359,9 @@ namespace TrueSuite
                     }
                 }
             }
-            Properties.Settings.Default.Country = _trueAPI.GetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_PROPERTY_COUNTRY);
-            Properties.Settings.Default.Zip = _trueAPI.GetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_PROPERTY_POSTAL_CODE);
-            Properties.Settings.Default.Email = _trueAPI.GetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_PROPERTY_EMAIL);
+            Properties.Settings.Default.Country = _trueAPI.GetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_Country);
+            Properties.Settings.Default.Zip = _trueAPI.GetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_ZIP);
+            Properties.Settings.Default.Email = _trueAPI.GetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_Email);
             // Having either a name or an email counts as registered. The status bar is then hidden
             // for good by saving ShowStatusBar as false.
             if (Properties.Settings.Default.FullName != string.Empty || Properties.Settings.Default.Email != string.Empty)
@@ -434,16 +433,16 @@ namespace TrueSuite
             switch (uiMessage)
             {
                 case BIOLAY_ON_DEVICE_SNIFFER:
-                    BioLayConvert.DEVICE_CHANGE deviceChange = (BioLayConvert.DEVICE_CHANGE)wParam.ToUInt32();
+                    BioLayConvert.teTM_ACTION_REQUEST deviceChange = (BioLayConvert.teTM_ACTION_REQUEST)wParam.ToUInt32();
                     switch (deviceChange)
                     {
-                        case BioLayConvert.DEVICE_CHANGE.DEVICE_CONNECT:
+                        case BioLayConvert.teTM_ACTION_REQUEST.TM_ACTION_REQ_DEVICE_ARRIVAL:
                             if (null != OnSensorStatusChanged)
                             {
                                 OnSensorStatusChanged(true);
                             }
                             break;
-                        case BioLayConvert.DEVICE_CHANGE.DEVICE_DISCONNECT:
+                        case BioLayConvert.teTM_ACTION_REQUEST.TM_ACTION_REQ_DEVICE_REMOVE:
                             if (null != OnSensorStatusChanged)
                             {
                                 OnSensorStatusChanged(false);
@@ -884,19 +883,19 @@ namespace TrueSuite
                     if (string.IsNullOrEmpty(topleveldomain))
                     {
                         accepted = ((e.Item as ShortcutItem).Title.ToLower().Contains(_SearchBoxText.ToLower()) && 
-                            (((e.Item as ShortcutItem).Kind == ShortcutKind.WebSite) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Finance) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Games) || ((e.Item as ShortcutItem).Kind == ShortcutKind.NewsMedia) || ((e.Item as ShortcutItem).Kind == ShortcutKind.ServiceProvider) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Shopping) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Social)));
+                            (((e.Item as ShortcutItem).Kind == ShortcutKind.Personal) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Finance) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Games) || ((e.Item as ShortcutItem).Kind == ShortcutKind.NewsMedia) || ((e.Item as ShortcutItem).Kind == ShortcutKind.ServiceProvider) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Shopping) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Social)));
                         
                     }
                     else
                     {
                         accepted =(((e.Item as ShortcutItem).Title.ToLower().Contains(_SearchBoxText.ToLower()) ||
                             topleveldomain.ToLower().Contains(_SearchBoxText.ToLower())) && 
-                            (((e.Item as ShortcutItem).Kind == ShortcutKind.WebSite) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Finance) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Games) || ((e.Item as ShortcutItem).Kind == ShortcutKind.NewsMedia) || ((e.Item as ShortcutItem).Kind == ShortcutKind.ServiceProvider) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Shopping) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Social)));
+                            (((e.Item as ShortcutItem).Kind == ShortcutKind.Personal) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Finance) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Games) || ((e.Item as ShortcutItem).Kind == ShortcutKind.NewsMedia) || ((e.Item as ShortcutItem).Kind == ShortcutKind.ServiceProvider) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Shopping) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Social)));
                     }
                 }
                 else
                 {
-                    accepted = ((((e.Item as ShortcutItem).Kind == ShortcutKind.WebSite) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Finance) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Games) || ((e.Item as ShortcutItem).Kind == ShortcutKind.NewsMedia) || ((e.Item as ShortcutItem).Kind == ShortcutKind.ServiceProvider) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Shopping) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Social)));
+                    accepted = ((((e.Item as ShortcutItem).Kind == ShortcutKind.Personal) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Finance) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Games) || ((e.Item as ShortcutItem).Kind == ShortcutKind.NewsMedia) || ((e.Item as ShortcutItem).Kind == ShortcutKind.ServiceProvider) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Shopping) || ((e.Item as ShortcutItem).Kind == ShortcutKind.Social)));
               
                 }
             }

@@ -6,8 +6,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using TrueSuite.Data;
 using System.Windows.Threading;
-using Lannotia.TrueAPI.Common;
-using Lannotia.TrueAPI;
 
 namespace TrueSuite.Controls
 {

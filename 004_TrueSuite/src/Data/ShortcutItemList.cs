@@ -13,7 +13,6 @@ using System.Xml.Serialization;
 using System.Xml;
 
 using BioLayerAdapter;
-using TrueAPI;
 
 using TrueSuite.Util;
 using TrueSuite.Properties;
@@ -319,14 +318,14 @@ namespace TrueSuite.Data
             {
                 if (objBioLayer.CheckShortcutXML(1))
                 {
-                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.EventType.WebPageBitMapReady, 0);
+                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                 }
             }
             else
             {
                 if (objBioLayer.CheckShortcutXML(0))
                 {
-                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.EventType.WebPageBitMapReady, 0);
+                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                 }
             }
             LogFile.LogLine(LogFile.LogLevel.LogLevel_Information, "Aft AddWebShortcuts() in TrueAPI()");
@@ -414,7 +413,7 @@ namespace TrueSuite.Data
                     Settings.Default.WebItemsLoadedFromDisk = fi.LastWriteTime.Ticks;
                     Settings.Default.Save();
 
-                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.EventType.WebPageBitMapReady, 0);
+                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
 
                 }
             }
@@ -481,7 +480,7 @@ namespace TrueSuite.Data
                 // The bitmap event fires only when a thumbnail file was given.
                 if (!string.IsNullOrEmpty(thumbnail))
                 {
-                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.EventType.WebPageBitMapReady, 0);
+                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                 }
             }
 
@@ -562,7 +561,7 @@ namespace TrueSuite.Data
 
                 if (!string.IsNullOrEmpty(thumbnail))
                 {
-                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.EventType.WebPageBitMapReady, 0);
+                    BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                 }
             }
 

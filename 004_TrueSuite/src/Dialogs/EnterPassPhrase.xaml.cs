@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Security;
-using TrueSuite.Pages;
-using TrueSuite.ViewModels;
 
 namespace TrueSuite.Dialogs
 {

@@ -26,6 +26,25 @@ namespace TrueSuite.Dialogs
     /// </summary>
     public partial class Updates : DialogBase
     {
+        /// <summary>
+        /// Enables or disables the title bar's close button (off while an update installs).
+        /// </summary>
+        public bool EnableCloseButton
+        {
+            get
+            {
+                Button closeButton = GetTemplateChild("_Close") as Button;
+                return closeButton == null || closeButton.IsEnabled;
+            }
+            set
+            {
+                ApplyTemplate();
+                Button closeButton = GetTemplateChild("_Close") as Button;
+                if (closeButton != null)
+                    closeButton.IsEnabled = value;
+            }
+        }
+
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         private static extern IntPtr SendMessage(IntPtr hWnd, UInt32 Msg, IntPtr wParam, IntPtr lParam);
 

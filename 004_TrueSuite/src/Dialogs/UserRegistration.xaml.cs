@@ -255,12 +255,12 @@ namespace TrueSuite.Dialogs
 
             // The service receives first and last name as one value, "First,Last". For example,
             // "Ann" and "Lee" become "Ann,Lee".
-            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Identity_Property_First_Name, txtFirstName.Text + "," + txtLastName.Text);
-            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Identity_Property_Email, txtEmail.Text);
-            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Identity_Property_Country, txtCountry.Text);
-            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Identity_Property_Zip, txtZip.Text);
-            _MainWindow.TrueAPI.SetSubscriptionProperty(TrueAPIAdapter.TA_Identity_Property.TA_Registration_Subscription, _IsSubscribe);
-            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Identity_Property_AppUserID, Settings.Default.CustomerID.ToString());
+            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_FullName, txtFirstName.Text + "," + txtLastName.Text);
+            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_Email, txtEmail.Text);
+            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_Country, txtCountry.Text);
+            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_ZIP, txtZip.Text);
+            _MainWindow.TrueAPI.SetSubscriptionProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_Subscription, _IsSubscribe);
+            _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_CustomerID, Settings.Default.CustomerID.ToString());
 
             // Settings are written and saved only after the service accepts the submission. On
             // failure the adapter gets the last saved values back, so it never keeps the rejected
@@ -281,10 +281,10 @@ namespace TrueSuite.Dialogs
             else
             {
                 // restore invalid settings
-                _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Identity_Property_First_Name, Settings.Default.FirstName + "," + Settings.Default.LastName);
-                _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Identity_Property_Email, Settings.Default.Email);
-                _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Identity_Property_Country, Settings.Default.Country);
-                _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Identity_Property_Zip, Settings.Default.Zip);
+                _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_FullName, Settings.Default.FirstName + "," + Settings.Default.LastName);
+                _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_Email, Settings.Default.Email);
+                _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_Country, Settings.Default.Country);
+                _MainWindow.TrueAPI.SetIdentityProperty(TrueAPIAdapter.TA_Identity_Property.TA_Id_ZIP, Settings.Default.Zip);
 
                 string languageName = (System.Threading.Thread.CurrentThread.CurrentUICulture.IsNeutralCulture) ? 
                     System.Threading.Thread.CurrentThread.CurrentUICulture.Name : 

@@ -118,6 +118,8 @@ namespace TrueSuite.Util
         TM_ERR_NETWORK_NOT_AVAILABLE = 0x116,
         TM_ERR_OVER_MAX_CONTINUOUS_BAD_SWIPES = 0x117,
         TM_ERR_MULTI_SENSOR_FOUND = 0x119,
+        // Returned to the service when the user closes the password prompt of an enrollment.
+        TM_ERR_USER_CANCELLED_ENROLLMENT = 0x11A,
         TM_ERR_UNEXPECTED_ERROR = 0xF00E,
     }
 

@@ -76,7 +76,7 @@ namespace TrueSuite.Util
         {
             switch (uiType)
             {
-                case (int)BioLayConvert.teTM_BDM_EVENT_FLAGS.TM_BDM_EVENT_UPD_FLAGS_TEMPLATE_CHANGED:
+                case (int)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT:
                     if (OnShortcutListChanged != null)
                         OnShortcutListChanged();
                     break;
@@ -105,7 +105,9 @@ namespace TrueSuite.Util
         {
             bool ret = true;
             int result = BioLayConvert.DeleteEnrollment((BioLayConvert.teTM_FINGER_INDEX)finger);
-            if (result != (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_SUCCESS)
+            // The enrolled-finger cache is read again on the next IsFingerEnrolled.
+            _firstTime = true;
+            if (result != (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_FUNCTION_SUCCESS)
             {
                 ret = false;
             }
@@ -136,7 +138,7 @@ namespace TrueSuite.Util
         static public bool _firstTime = true;
         /// <summary>
         /// The finger list is read from the service once and then cached in m_FingerIndex.
-        /// DoEnrolment sets _firstTime again, so the next call after an enrollment reads it again.
+        /// DoEnrolment and UnenrollFinger set _firstTime again, so the next call after either reads it again.
         /// </summary>
         static public bool IsFingerEnrolled(TrueSuite.Controls.Hand.FingerType finger)
         {
@@ -149,6 +151,8 @@ namespace TrueSuite.Util
 
             if (_firstTime)
             {
+                // Entries past the returned count would otherwise keep fingers from an older read.
+                Array.Clear(m_FingerIndex, 0, m_FingerIndex.Length);
                 int result = BioLayConvert.GetEnrollment(ref count, m_FingerIndex);
 
                 _firstTime = false;
@@ -204,7 +208,7 @@ namespace TrueSuite.Util
                 // count that drives progress.
                 _firstTime = true;
                 _goodSwipeCount = 0;
-                if (((MainWindow)Application.Current.MainWindow).View == MainWindow.ViewType.LogonConfiguration)
+                if (((MainWindow)Application.Current.MainWindow).View == MainWindow.ViewState.WindowLogonSetting)
                 {
                     if (((MainWindow)Application.Current.MainWindow)._DefaultFingerIndex)
                         _swipeStatusMessage = TrueSuite.Properties.Resources.txtSwipeRightIndex + "\n\n" + TrueSuite.Properties.Resources.txtSwipeHint;
@@ -235,17 +239,17 @@ namespace TrueSuite.Util
                 {
                     LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, "Create enrollment, more than one finger");
                     result = BioLayConvert.CreateEnrollment((BioLayConvert.teTM_FINGER_INDEX)finger, IntPtr.Zero, null, _enrollCallback, IntPtr.Zero);
-                    if (result == (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_SUCCESS)
+                    if (result == (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_FUNCTION_SUCCESS)
                         ret = EnrollReslt.Success;
                     switch (result)
                     {
-                        case (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_SUCCESS:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_FUNCTION_SUCCESS:
                             ret = EnrollReslt.Success;
                             break;
-                        case (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_DUPLICATE:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_DUPLICATE_TEMPLATE:
                             ret = EnrollReslt.Failed;
                             break;
-                        case (int)BioLayConvert.TM_BIOMETRIC_RESULT_ADD.TM_BMGT_USER_CANCELLED_ENROLLMENT:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_USER_CANCELLED_ENROLLMENT:
                             ret = Enrollment.EnrollReslt.Failed;
                             break;
                         // The raw codes 270 and 273 both count as biometrics not allowed. A
@@ -257,7 +261,7 @@ namespace TrueSuite.Util
                         case 273:
                             ret = Enrollment.EnrollReslt.BiometricNotAllowed;
                             break;
-                        case (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_CANCELLED_ENROLLMENT:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_OPERATION_CANCELED:
                             ret = Enrollment.EnrollReslt.Cancelled;
                             break;
                         default:
@@ -270,19 +274,19 @@ namespace TrueSuite.Util
                     LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, "Create enrollment, first finger");
                     result = BioLayConvert.CreateEnrollment((BioLayConvert.teTM_FINGER_INDEX)finger, IntPtr.Zero, null, _enrollCallback, IntPtr.Zero);
                     LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, string.Format("returned {0}", result));
-                    if (result == (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_DUPLICATE)
+                    if (result == (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_DUPLICATE_TEMPLATE)
                         ret = EnrollReslt.Failed;
-                    else if (result == (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_SUCCESS)
+                    else if (result == (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_FUNCTION_SUCCESS)
                         ret = EnrollReslt.Success;
                     switch (result)
                     {
-                        case (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_SUCCESS:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_FUNCTION_SUCCESS:
                             ret = EnrollReslt.Success;
                             break;
-                        case (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_DUPLICATE:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_DUPLICATE_TEMPLATE:
                             ret = EnrollReslt.Failed;
                             break;
-                        case (int)BioLayConvert.TM_BIOMETRIC_RESULT_ADD.TM_BMGT_USER_CANCELLED_ENROLLMENT:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_USER_CANCELLED_ENROLLMENT:
                             ret = Enrollment.EnrollReslt.Failed;
                             break;
                         case 270:
@@ -291,7 +295,7 @@ namespace TrueSuite.Util
                         case 273:
                             ret = Enrollment.EnrollReslt.BiometricNotAllowed;
                             break;
-                        case (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_CANCELLED_ENROLLMENT:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_OPERATION_CANCELED:
                             ret = Enrollment.EnrollReslt.Cancelled;
                             break;
                         default:
@@ -359,42 +363,42 @@ namespace TrueSuite.Util
             EnrollReslt result;
             switch (uiMessage)
             {
-                case (uint)BioLayConvert.teBMGT_CONVERSATION_MESSAGE.TM_BMGT_FPT_NOTIFICATION:
+                case (uint)BioLayConvert.TM_MSG.TM_MSG_SAMPLING_DETAIL:
                     switch (((uint)wParam.ToUInt32()))
                     {
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_GOOD_SWIPE:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_GOOD_QUALITY:
                             // The count of good swipes is what moves the progress bar. Bad swipes
                             // change only the message.
                             _goodSwipeCount++;
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtGoodSwipe;
                             break;
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_BAD_SWIPE_TOO_HIGH:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_TOO_HIGH:
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtErrorSwipeTooHigh;
                             break;
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_BAD_SWIPE_TOO_LOW:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_TOO_LOW:
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtErrorSwipeTooLow;
                             break;
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_BAD_SWIPE_FAR_LEFT:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_TOO_LEFT:
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtErrorSwipeFarLeft;
                             break;
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_BAD_SWIPE_FAR_RIGHT:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_TOO_RIGHT:
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtErrorSwipeFarRight;
                             break;
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_BAD_SWIPE_TOO_FAST:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_TOO_FAST:
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtErrorSwipeTooFast;
                             break;
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_BAD_SWIPE_TOO_SLOW:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_TOO_SLOW:
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtErrorSwipeTooSlow;
                             break;
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_BAD_SWIPE_OTHER:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_POOR_QUALITY:
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtErrorSwipeDefault;
 
                             break;
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_BAD_SWIPE_ROTATION:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_TOO_SKEWED:
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtErrorSwipeDefault;
 
                             break;
-                        case (uint)BioLayConvert.teTM_FPT_NOTIFICATION_MESSAGE.TM_FPT_BAD_SWIPE_TOO_SHORT:
+                        case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_TOO_SHORT:
                             _swipeStatusMessage = TrueSuite.Properties.Resources.txtErrorSwipeTooShort;
                             break;
                         default:
@@ -403,11 +407,11 @@ namespace TrueSuite.Util
 
                     }
                     break;
-                case (uint)BioLayConvert.teBMGT_CONVERSATION_MESSAGE.TM_BMGT_ENROL_NOTIFICATION:
+                case (uint)BioLayConvert.TM_MSG.TM_MSG_ACTION_REQUEST:
                     switch (((uint)wParam.ToUInt32()))
                     {
-                        case (uint)BioLayConvert.teTM_ENROL_NOTIFICATION_MESSAGE.TM_ENROL_SWIPES_TAKEN_HAS_CHANGED_LASTSWIPE_GOOD:
-                        case (uint)BioLayConvert.teTM_ENROL_NOTIFICATION_MESSAGE.TM_ENROL_SWIPES_TAKEN_HAS_CHANGED_LASTSWIPE_BAD:
+                        case (uint)BioLayConvert.teTM_ACTION_REQUEST.TM_ACTION_REQ_GOOD_SWIPES_COUNT:
+                        case (uint)BioLayConvert.teTM_ACTION_REQUEST.TM_ACTION_REQ_SWIPE_FINGER_AGAIN:
                             int progress = 0;
                             // The first two good swipes give 33 and 66. From the third on, each
                             // step covers half the remaining distance: 66, then 83, 91, 95, and so
@@ -421,7 +425,7 @@ namespace TrueSuite.Util
 
                             break;
 
-                        case (uint)BioLayConvert.teTM_ENROL_NOTIFICATION_MESSAGE.TM_ENROL_PASSWORD_MISSING:
+                        case (uint)BioLayConvert.teTM_ACTION_REQUEST.TM_ACTION_REQ_USER_CREDENTIAL:
                             {
                                 pwdValue = String.Empty;
                                 
@@ -432,7 +436,7 @@ namespace TrueSuite.Util
 
                                 if (DialogResult == false)
                                 {
-                                    return (int)BioLayConvert.TM_BIOMETRIC_RESULT_ADD.TM_BMGT_USER_CANCELLED_ENROLLMENT;
+                                    return (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_USER_CANCELLED_ENROLLMENT;
                                 }
                                 else
                                 {
@@ -445,22 +449,22 @@ namespace TrueSuite.Util
                                 }
                             }
 
-                            return (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_SUCCESS;
+                            return (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_FUNCTION_SUCCESS;
                     }
                     break;
 
-                case (uint)BioLayConvert.teBMGT_CONVERSATION_MESSAGE.TM_BMGT_ENROL_EVENT:
+                case (uint)BioLayConvert.TM_MSG.TM_MSG_OPERATION_RESULT:
                     switch (((uint)wParam.ToUInt32()))
                     {
-                        case (uint)BioLayConvert.teBMGT_IDENTIFY_EVENT.TM_BMGT_IDENTIFY_EVENT_BEGIN:
+                        case (uint)BioLayConvert.teTM_BIO_OPERATION_RESULT.TM_OPT_RESULT_OPERATION_START:
                             if (OnEnrollmentStarted != null)
                                 OnEnrollmentStarted();
                             break;
-                        case (uint)BioLayConvert.teBMGT_IDENTIFY_EVENT.TM_BMGT_IDENTIFY_EVENT_SUCCESS:
+                        case (uint)BioLayConvert.teTM_BIO_OPERATION_RESULT.TM_OPT_RESULT_ENROLLMENT_SUCCESS:
                             if (OnEnrollmentCompleted != null)
                                 OnEnrollmentCompleted(EnrollReslt.Success);
                             break;
-                        case (uint)BioLayConvert.teBMGT_IDENTIFY_EVENT.TM_BMGT_IDENTIFY_EVENT_END:
+                        case (uint)BioLayConvert.teTM_BIO_OPERATION_RESULT.TM_OPT_RESULT_OPERATION_END:
 
                             // For the END event, lParam carries the service's result code. The raw
                             // code 266 maps to Duplicate.
@@ -469,16 +473,16 @@ namespace TrueSuite.Util
                                 case 266:
                                     result = EnrollReslt.Duplicate;
                                     break;
-                                case (int)TrueSuite.BioLayConvert.TM_BIOMETRIC_RESULT_ADD.TM_BMGT_USER_CANCELLED_ENROLLMENT:
-                                case (int)TrueSuite.BioLayConvert.TM_BIOMETRIC_RESULT_ADD.TM_BMGT_CANCELLED_ENROLLMENT:
+                                case (int)TrueSuite.Util.BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_USER_CANCELLED_ENROLLMENT:
+                                case (int)TrueSuite.Util.BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_OPERATION_CANCELED:
                                     result = EnrollReslt.Cancelled;
                                     break;
-                                case (int)BioLayConvert.TM_BIOMETRIC_RESULT_ADD.TM_BMGT_TOO_MANY_FAILED_VERIFICATIONS:
+                                case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_OVER_MAX_CONTINUOUS_BAD_SWIPES:
                                     result = EnrollReslt.Failed;
                                     break;
-                                case (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_USER_NOT_ALLOWED:
-                                case (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_NOT_ALLOWED:
-                                case (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_PROVISIONING_ERROR:
+                                case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_ENROLLMENT_NOT_ALLOWED:
+                                case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_BIOFUNCTION_NOT_AVAILABLE:
+                                case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_REGISTRATION_INVALID:
                                     result = EnrollReslt.BiometricNotAllowed;
                                     break;
                                 default:
@@ -492,7 +496,7 @@ namespace TrueSuite.Util
                     break;
 
             }
-            return (int)BioLayConvert.teBMGT_RESULT.TM_BMGT_SUCCESS;
+            return (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_FUNCTION_SUCCESS;
         }
 
         public static bool IsEmptyWindowsPassword()

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using TrueSuite;
-using TrueSuite.Adapters;
 
 
 namespace TrueSuite.Util

@@ -117,7 +117,7 @@ namespace TrueSuite.Util
 
 		public static void LogLine(LogLevel logLevel, String function, String text, Exception e)
 		{
-			if (_logFile != null && logLevel >= _logLevel && logLevel <= LogLevel.LogLevel_Trace)
+			if (_logFile != null && logLevel >= _logLevel && logLevel <= LogLevel.LogLevel_Fatal)
 			{
 				FileStream fs = _logFile.Open(FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
 				using (fs)

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using TrueSuite;
 using TrueSuite.Data;
-using TrueSuite.Adapters;
 
 namespace TrueSuite.Util
 {
@@ -32,9 +31,9 @@ namespace TrueSuite.Util
             // margins of 48 on every side gives 720×960.
             _PrintablePageSize = new Size(pageSize.Width - margin.Left - margin.Right, pageSize.Height - margin.Top - margin.Bottom);
 
+            _PageMargin = margin;
             _ShortCutitemPages = new List<WrapPanel>();
             _ShortCutitemPages.Add(_CreateNewPage());
-            _PageMargin = margin;
         }
 
         /// <summary>

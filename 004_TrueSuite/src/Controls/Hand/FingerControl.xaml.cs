@@ -518,7 +518,7 @@ namespace TrueSuite.Controls.Hand
                         if (Enrollment.UnenrollFinger(fingerControl.FingerType) && (Enrollment.GetEnrollmentCount() == 0))
                         {
                             var mainWindow = Application.Current.MainWindow as MainWindow;
-                            mainWindow._MainMenu._SetUpWinPwdRadioButton.Tag = 0;
+                            mainWindow._MainMenu._SetUpWinPwdRadioButton.Tag = @"off";
                             Settings.Default.IsSetWindowsPW = false;
                             Settings.Default.Save();
                             mainWindow.View = MainWindow.ViewState.FirstEnrollment;

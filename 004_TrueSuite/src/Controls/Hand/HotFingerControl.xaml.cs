@@ -35,7 +35,7 @@ namespace TrueSuite.Controls.Hand
     {
         // dependency property for HotFingerBtnFocused
         public static readonly System.Windows.DependencyProperty HotFingerBtnFocusedProperty =
-             DependencyProperty.RegisterAttached("HotFingerBtnFoucused", typeof(System.Boolean), typeof(HotFingerControl));
+             DependencyProperty.RegisterAttached("HotFingerBtnFocused", typeof(System.Boolean), typeof(HotFingerControl));
 
         public static void SetHotFingerBtnFocused(DependencyObject element, System.Boolean value)
         {

@@ -84,8 +84,8 @@ namespace TrueSuite.Controls.QuickLaunch
                 item.Kind = ShortcutKind.Application;
                 // The flags are OR-ed in, so bits already on the new item are kept.
                 item.MacroFinger |= _MainWindow.TrueAPI.MacroFinger(item.UriString);
-                item.ThumbnailPath = Path.GetFileName(newFile);
-                item.ThumbnailFileName = newFile;
+                item.ThumbnailPath = Path.GetDirectoryName(newFile);
+                item.ThumbnailFileName = Path.GetFileName(newFile);
 
                 // Each added program gets a fresh GUID, so adding the same exe twice gives two
                 // distinct items.

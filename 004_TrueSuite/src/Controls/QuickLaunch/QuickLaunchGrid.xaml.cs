@@ -12,7 +12,6 @@ using System.Windows.Threading;
 
 using TrueSuite.Data;
 using TrueSuite.Dialogs;
-using TrueSuite.Model;
 using TrueSuite.Util;
 using System.Globalization;
 
@@ -592,11 +591,11 @@ namespace TrueSuite.Controls.QuickLaunch
                             ImportFlags |= (int)ProfileManagement.ImportFlags.ImportUserProfile ;
                         }
                         // The pass phrase is passed as a plain string taken from the PasswordBox.
-                        ProfileManagement.UserProfileStatus OperationResult = ProfileManagement.CProfileManagement.GetInstance().ImportUserProfile(PassPhraseDlg._PasswordBox.Password, dlg.FileName, ImportFlags,ref LastImportResult);
+                        ProfileManagement.UserProfileStatus OperationResult = ProfileManagement.CProfileManagement.GetInstance().ImportUserProfile(PassPhraseDlg._PasswordBox.Password, dlg.FileName, ImportFlags, out LastImportResult);
                         String OperationMsg = "";
                         // Every status other than OK, CRC error and invalid pass phrase ends up
                         // with the same generic import error text.
-                        if (OperationResult == ProfileManagement.UserProfileStatus.ProfileManagement_OK)
+                        if (OperationResult == ProfileManagement.UserProfileStatus.Success)
                         {
                                // The second line of the success message depends on whether a
                                // sensor was connected at the moment of import.
@@ -609,23 +608,14 @@ namespace TrueSuite.Controls.QuickLaunch
                                 OperationMsg = Properties.Resources.txtImportSuccess + '\n' + Properties.Resources.txtImportSuccessWarningForBiometricless;
                                }
                         }
-                        else if (ProfileManagement.UserProfileStatus.ProfileManagement_CrcChkError == OperationResult)
+                        else if (ProfileManagement.UserProfileStatus.ImportCRCCheckError == OperationResult)
                         {
                             OperationMsg = Properties.Resources.txtImportCRCCheckError;
                         }
-                        else if (ProfileManagement.UserProfileStatus.ProfileManagement_DecryErrInvalidPhrase == OperationResult)
+                        else if (ProfileManagement.UserProfileStatus.ImportPasswordError == OperationResult)
                         {
                             OperationMsg = Properties.Resources.txtImportInvalidPassPhraseError;
                         }
-                        else if (ProfileManagement.UserProfileStatus.ProfileManagement_PartialProcessingualPhrase == OperationResult)
-                        {
-                            OperationMsg = Properties.Resources.txtImportError;
-                        }
-                        else if (ProfileManagement.UserProfileStatus.ProfileManagement_PartialImport == OperationResult)
-                        {
-                            OperationMsg = Properties.Resources.txtImportError;
-                        }
-
                         else
                         {
                             OperationMsg = Properties.Resources.txtImportError;
@@ -675,7 +665,7 @@ namespace TrueSuite.Controls.QuickLaunch
                         // The refreshes run only after a fully successful import and only after
                         // the result message has been closed. Partial imports and CRC failures
                         // refresh nothing.
-                        if (OperationResult == ProfileManagement.UserProfileStatus.ProfileManagement_OK)
+                        if (OperationResult == ProfileManagement.UserProfileStatus.Success)
                         {
                             // LastImportResult is a bit mask filled in by the import call: bit 0
                             // is the profile, bit 1 is the folder and bit 2 is the policy. For
@@ -738,7 +728,7 @@ namespace TrueSuite.Controls.QuickLaunch
                     {
                         String OperationMsg = "";
                         // Any status other than OK is reported with the single export error text.
-                        if (ProfileManagement.UserProfileStatus.ProfileManagement_OK == ProfileManagement.CProfileManagement.GetInstance().ExportUserProfile(dlg._PasswordBox.Password, ldlg.FileName))
+                        if (ProfileManagement.UserProfileStatus.Success == ProfileManagement.CProfileManagement.GetInstance().ExportUserProfile(dlg._PasswordBox.Password, ldlg.FileName))
                         {
                             if (MainWindow._sensorConnected)
                                 {

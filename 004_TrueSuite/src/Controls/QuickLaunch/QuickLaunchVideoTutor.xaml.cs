@@ -128,8 +128,8 @@ namespace TrueSuite.Controls.QuickLaunch
         /// </summary>
         public void AddMediaHandlers()
         {
-            _VideoViewer.OnMediaEnded += new TrueSuite.VideoViewer.MediaEvent(_VideoViewer_OnMediaEnded);
-            _VideoViewer.OnMediaFailed += new TrueSuite.VideoViewer.MediaFailedEvent(_VideoViewer_OnMediaFailed);
+            _VideoViewer.OnMediaEnded += new TrueSuite.Controls.VideoViewer.MediaEvent(_VideoViewer_OnMediaEnded);
+            _VideoViewer.OnMediaFailed += new TrueSuite.Controls.VideoViewer.MediaFailedEvent(_VideoViewer_OnMediaFailed);
         }
 
         /// <summary>
@@ -138,8 +138,8 @@ namespace TrueSuite.Controls.QuickLaunch
         /// </summary>
         public void RemoveMediaHandlers()
         {
-            _VideoViewer.OnMediaEnded -= new TrueSuite.VideoViewer.MediaEvent(_VideoViewer_OnMediaEnded);
-            _VideoViewer.OnMediaFailed -= new TrueSuite.VideoViewer.MediaFailedEvent(_VideoViewer_OnMediaFailed);
+            _VideoViewer.OnMediaEnded -= new TrueSuite.Controls.VideoViewer.MediaEvent(_VideoViewer_OnMediaEnded);
+            _VideoViewer.OnMediaFailed -= new TrueSuite.Controls.VideoViewer.MediaFailedEvent(_VideoViewer_OnMediaFailed);
         }
 
         /// <summary>
