@@ -3,28 +3,30 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
-using TrueSuite.Properties;
 
 namespace TrueSuite.Util
 {
     /// <summary>
     /// Encrypts the data that the program hands to the web redirect service in a query string:
     /// AES (Rijndael, 256-bit key, CBC) with a key derived from the redirect pass phrase and salt,
-    /// given as URL-encoded Base64. The key material is application settings, so it can follow the
-    /// service without a new build.
+    /// given as URL-encoded Base64. The key material below is a placeholder: the redirect service's
+    /// own values go here.
     /// </summary>
     public class RijndaelSimple
     {
+        private const string PassPhrase = "TrueSuite redirect";
+        private const string SaltValue = "TrueSuite salt";
+        private const string InitVector = "TrueSuiteRedirIV";
         private const int PasswordIterations = 2;
         private const int KeySize = 256;
 
         public static string Encrypt(string plainText)
         {
-            byte[] initVectorBytes = Encoding.ASCII.GetBytes(Settings.Default.RedirectInitVector);
-            byte[] saltValueBytes = Encoding.ASCII.GetBytes(Settings.Default.RedirectSaltValue);
+            byte[] initVectorBytes = Encoding.ASCII.GetBytes(InitVector);
+            byte[] saltValueBytes = Encoding.ASCII.GetBytes(SaltValue);
             byte[] plainTextBytes = Encoding.UTF8.GetBytes(plainText);
 
-            PasswordDeriveBytes password = new PasswordDeriveBytes(Settings.Default.RedirectPassPhrase, saltValueBytes, "SHA1", PasswordIterations);
+            PasswordDeriveBytes password = new PasswordDeriveBytes(PassPhrase, saltValueBytes, "SHA1", PasswordIterations);
             byte[] keyBytes = password.GetBytes(KeySize / 8);
 
             using (RijndaelManaged symmetricKey = new RijndaelManaged())
