@@ -64,23 +64,31 @@ namespace BioLayerAdapter
 
         #region Store
 
+        /// <summary>The logons kept for one website or application, with its single-sign-on account.</summary>
         [Serializable]
-        private class WebSite
+        private abstract class Logons
         {
             public string Domain = "";
-            public List<WEBProfile> Profiles = new List<WEBProfile>();
             public string SOAccount = "";
+        }
+
+        [Serializable]
+        private class Logons<T> : Logons where T : ILogonProfile
+        {
+            public List<T> Profiles = new List<T>();
+        }
+
+        [Serializable]
+        private class WebSite : Logons<WEBProfile>
+        {
             public uint LoginType;
             public uint ScreenType;
             public AuthenticationDisplayType Display = AuthenticationDisplayType.AUTH_DISPLAY_TYPE_ALL;
         }
 
         [Serializable]
-        private class Application
+        private class Application : Logons<APPProfile>
         {
-            public string Domain = "";
-            public List<APPProfile> Profiles = new List<APPProfile>();
-            public string SOAccount = "";
         }
 
         [Serializable]
@@ -103,13 +111,13 @@ namespace BioLayerAdapter
 
             public WebSite FindWebSite(string strDomain)
             {
-                return WebSites.FirstOrDefault(w => string.Equals(w.Domain, strDomain, StringComparison.OrdinalIgnoreCase));
+                return Find(WebSites, strDomain);
             }
+        }
 
-            public Application FindApplication(string strDomain)
-            {
-                return Applications.FirstOrDefault(a => string.Equals(a.Domain, strDomain, StringComparison.OrdinalIgnoreCase));
-            }
+        private static TLogons Find<TLogons>(List<TLogons> list, string strDomain) where TLogons : Logons
+        {
+            return list.FirstOrDefault(l => string.Equals(l.Domain, strDomain, StringComparison.OrdinalIgnoreCase));
         }
 
         private static Store Load()
@@ -367,50 +375,36 @@ namespace BioLayerAdapter
         /// </summary>
         public bool SetProfiles(string strDomain, List<WEBProfile> lstProfiles, int iOverWrite)
         {
-            if (string.IsNullOrEmpty(strDomain) || lstProfiles == null)
-                return false;
-            return Write(store =>
-            {
-                WebSite site = store.FindWebSite(strDomain);
-                if (site == null)
-                {
-                    site = new WebSite { Domain = strDomain };
-                    store.WebSites.Add(site);
-                }
-                if (iOverWrite != 0)
-                    site.Profiles.Clear();
-                foreach (WEBProfile profile in lstProfiles)
-                {
-                    if (!site.Profiles.Any(p => SameAccount(p.Account, profile.Account)))
-                        site.Profiles.Add(profile.Copy());
-                }
-                if (!site.Profiles.Any(p => SameAccount(p.Account, site.SOAccount)))
-                    site.SOAccount = "";
-                return true;
-            });
+            return SetProfiles(strDomain, lstProfiles, iOverWrite, store => store.WebSites);
         }
 
         public bool SetProfiles(string strDomain, List<APPProfile> lstProfiles, int iOverWrite)
+        {
+            return SetProfiles(strDomain, lstProfiles, iOverWrite, store => store.Applications);
+        }
+
+        private bool SetProfiles<TLogons, T>(string strDomain, List<T> lstProfiles, int iOverWrite, Func<Store, List<TLogons>> list)
+            where TLogons : Logons<T>, new() where T : ILogonProfile
         {
             if (string.IsNullOrEmpty(strDomain) || lstProfiles == null)
                 return false;
             return Write(store =>
             {
-                Application app = store.FindApplication(strDomain);
-                if (app == null)
+                TLogons logons = Find(list(store), strDomain);
+                if (logons == null)
                 {
-                    app = new Application { Domain = strDomain };
-                    store.Applications.Add(app);
+                    logons = new TLogons { Domain = strDomain };
+                    list(store).Add(logons);
                 }
                 if (iOverWrite != 0)
-                    app.Profiles.Clear();
-                foreach (APPProfile profile in lstProfiles)
+                    logons.Profiles.Clear();
+                foreach (T profile in lstProfiles)
                 {
-                    if (!app.Profiles.Any(p => SameAccount(p.Account, profile.Account)))
-                        app.Profiles.Add(profile.Copy());
+                    if (!logons.Profiles.Any(p => SameAccount(p.Account, profile.Account)))
+                        logons.Profiles.Add((T)profile.Copy());
                 }
-                if (!app.Profiles.Any(p => SameAccount(p.Account, app.SOAccount)))
-                    app.SOAccount = "";
+                if (!logons.Profiles.Any(p => SameAccount(p.Account, logons.SOAccount)))
+                    logons.SOAccount = "";
                 return true;
             });
         }
@@ -451,31 +445,25 @@ namespace BioLayerAdapter
         /// <summary>The single-sign-on logon of a website; false when it has none.</summary>
         public bool GetSOAccount(string strDomain, ref WEBProfile objProfile)
         {
-            WEBProfile result = null;
-            if (!Read(store =>
-            {
-                WebSite site = store.FindWebSite(strDomain);
-                if (site == null || string.IsNullOrEmpty(site.SOAccount))
-                    return false;
-                WEBProfile profile = site.Profiles.FirstOrDefault(p => SameAccount(p.Account, site.SOAccount));
-                result = (profile != null) ? profile.Copy() : new WEBProfile { Account = site.SOAccount };
-                return true;
-            }))
-                return false;
-            objProfile = result;
-            return true;
+            return GetSOAccount(strDomain, ref objProfile, store => store.WebSites);
         }
 
         public bool GetSOAccount(string strDomain, ref APPProfile objProfile)
         {
-            APPProfile result = null;
+            return GetSOAccount(strDomain, ref objProfile, store => store.Applications);
+        }
+
+        private bool GetSOAccount<TLogons, T>(string strDomain, ref T objProfile, Func<Store, List<TLogons>> list)
+            where TLogons : Logons<T> where T : ILogonProfile, new()
+        {
+            T result = default(T);
             if (!Read(store =>
             {
-                Application app = store.FindApplication(strDomain);
-                if (app == null || string.IsNullOrEmpty(app.SOAccount))
+                TLogons logons = Find(list(store), strDomain);
+                if (logons == null || string.IsNullOrEmpty(logons.SOAccount))
                     return false;
-                APPProfile profile = app.Profiles.FirstOrDefault(p => SameAccount(p.Account, app.SOAccount));
-                result = (profile != null) ? profile.Copy() : new APPProfile { Account = app.SOAccount };
+                T profile = logons.Profiles.FirstOrDefault(p => SameAccount(p.Account, logons.SOAccount));
+                result = (profile != null) ? (T)profile.Copy() : new T { Account = logons.SOAccount };
                 return true;
             }))
                 return false;
@@ -486,30 +474,26 @@ namespace BioLayerAdapter
         /// <summary>Makes the given account the single-sign-on logon of a stored website.</summary>
         public bool SetSOAccount(string strDomain, ref WEBProfile objProfile)
         {
-            if (objProfile == null)
-                return false;
-            string strAccount = objProfile.Account ?? "";
-            return Write(store =>
-            {
-                WebSite site = store.FindWebSite(strDomain);
-                if (site == null)
-                    return false;
-                site.SOAccount = strAccount;
-                return true;
-            });
+            return SetSOAccount(strDomain, objProfile, store => store.WebSites);
         }
 
         public bool SetSOAccount(string strDomain, ref APPProfile objProfile)
+        {
+            return SetSOAccount(strDomain, objProfile, store => store.Applications);
+        }
+
+        private bool SetSOAccount<TLogons, T>(string strDomain, T objProfile, Func<Store, List<TLogons>> list)
+            where TLogons : Logons<T> where T : ILogonProfile
         {
             if (objProfile == null)
                 return false;
             string strAccount = objProfile.Account ?? "";
             return Write(store =>
             {
-                Application app = store.FindApplication(strDomain);
-                if (app == null)
+                TLogons logons = Find(list(store), strDomain);
+                if (logons == null)
                     return false;
-                app.SOAccount = strAccount;
+                logons.SOAccount = strAccount;
                 return true;
             });
         }

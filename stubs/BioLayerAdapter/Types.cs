@@ -146,8 +146,15 @@ namespace BioLayerAdapter
         public string Cert3 { get; set; } = "";
     }
 
+    /// <summary>What website and application logons share, so the store keeps both alike.</summary>
+    internal interface ILogonProfile
+    {
+        string Account { get; set; }
+        ILogonProfile Copy();
+    }
+
     [Serializable]
-    public class WEBProfile
+    public class WEBProfile : ILogonProfile
     {
         public string Account { get; set; } = "";
         public string Password { get; set; } = "";
@@ -160,10 +167,12 @@ namespace BioLayerAdapter
         {
             return (WEBProfile)MemberwiseClone();
         }
+
+        ILogonProfile ILogonProfile.Copy() { return Copy(); }
     }
 
     [Serializable]
-    public class APPProfile
+    public class APPProfile : ILogonProfile
     {
         public string Account { get; set; } = "";
         public string Password { get; set; } = "";
@@ -172,6 +181,8 @@ namespace BioLayerAdapter
         {
             return (APPProfile)MemberwiseClone();
         }
+
+        ILogonProfile ILogonProfile.Copy() { return Copy(); }
     }
 
     [Serializable]
