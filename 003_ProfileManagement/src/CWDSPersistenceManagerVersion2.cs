@@ -174,33 +174,6 @@ namespace ProfileManagement
         }
 
         /// <summary>
-        /// Returns 1 whenever Load succeeds, even if the collection is empty.
-        /// </summary>
-        public int GetAllUsersInfo(out WDSUserCollectionVersion2 objUserCollection_out)
-        {
-            int intResult = 0;
-            objUserCollection_out = null;
-            try
-            {
-                m_objLogger.Trace("Entering CWDSPersistenceManagerVersion2::GetAllUsersInfo()");
-
-                if (this.Load(out objUserCollection_out))
-                {
-                    intResult = 1;
-                }
-            }
-            catch (Exception ex)
-            {
-                m_objLogger.Trace("Exception Occured in CWDSPersistenceManagerVersion2::GetAllUsersInfo():", ex.Message);
-            }
-            finally
-            {
-                m_objLogger.Trace("Exiting CWDSPersistenceManagerVersion2::GetAllUsersInfo() With intResult =", intResult.ToString());
-            }
-            return intResult;
-        }
-
-        /// <summary>
         /// The store lies beside the other version 2 stores under the Windows system folder and is
         /// named Truesuite.wds.
         /// </summary>

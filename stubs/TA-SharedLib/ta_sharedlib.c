@@ -2,9 +2,9 @@
  * Stand-in for TA-SharedLib.dll, the native credential service that the TrueAPI adapters
  * (002_TrueAPIAdapter, 001_TrueAPIPrivateAdapter) call. It keeps identities and their
  * properties in memory, shows its dialogs through the UI event handler registered at
- * C_TA_Initialize (Prepare with its action sender, Set_Option, Show, End), writes and reads
- * its store file on export and import, and runs sync sessions that call back into the
- * registered sync callback. Only the entry points the managed code calls are here.
+ * C_TA_Initialize (Prepare with its action sender, Set_Option, Show, End), and runs sync
+ * sessions that call back into the registered sync callback. Only the entry points the
+ * managed code calls are here.
  * Built with gcc into an ELF named TA-SharedLib.dll beside the assemblies.
  */
 #include <stdint.h>
@@ -14,8 +14,6 @@
 
 #define ERR_HANDLE_INVALID   (-4)
 #define ERR_CANCELED_BY_USER (-6)
-#define ERR_AUTH_FAILED      (-9)
-#define ERR_DB               (-10)
 #define ERR_BUFFER_TOO_SMALL (-11)
 #define ERR_NO_ENTRY         (-17)
 #define ERR_PARAMETER        (-21)
@@ -207,53 +205,6 @@ int16_t C_TA_Id_DeleteProperty(TA_Identity *i, int32_t p) {
     if (!pr || !pr->val) return ERR_NO_ENTRY;
     free(pr->val); pr->val = NULL;
     if (!pr->synced) clear_prop(pr);
-    return 0;
-}
-
-/* Store file: a header with a hash of the password, then identities and their properties in hex. */
-static uint32_t hash_pw(const char *pw) {
-    uint32_t h = 2166136261u;
-    for (; pw && *pw; pw++) h = (h ^ (uint8_t)*pw) * 16777619u;
-    return h;
-}
-
-int16_t C_TA_Export(const char *file, const char *password) {
-    FILE *f = file ? fopen(file, "w") : NULL;
-    if (!f) return ERR_DB;
-    fprintf(f, "TASTORE 1 %08x\n", hash_pw(password));
-    for (int i = 0; i < MAX_ID; i++) if (g_id[i].handle) {
-        fprintf(f, "I %s\n", g_id[i].name);
-        for (int k = 0; k < MAX_PROP; k++) if (g_id[i].props[k].val) {
-            prop_t *pr = &g_id[i].props[k];
-            fprintf(f, "P %d %d ", pr->id, pr->level);
-            for (const char *c = pr->val; *c; c++) fprintf(f, "%02x", (uint8_t)*c);
-            fputc('\n', f);
-        }
-    }
-    return fclose(f) == 0 ? 0 : ERR_DB;
-}
-
-int16_t C_TA_Import(const char *file, const char *password) {
-    FILE *f = file ? fopen(file, "r") : NULL;
-    if (!f) return ERR_NO_ENTRY;
-    char line[4096];
-    unsigned int h;
-    if (!fgets(line, sizeof line, f) || sscanf(line, "TASTORE 1 %x", &h) != 1) { fclose(f); return ERR_DB; }
-    if (h != hash_pw(password)) { fclose(f); return ERR_AUTH_FAILED; }
-    for (int i = 0; i < MAX_ID; i++) if (g_id[i].handle) clear_id(&g_id[i]);
-    g_current = 0;
-    ident_t *id = NULL;
-    while (fgets(line, sizeof line, f)) {
-        line[strcspn(line, "\n")] = 0;
-        int pid, level, n = 0;
-        if (line[0] == 'I' && line[1] == ' ') id = add_id(line + 2);
-        else if (id && sscanf(line, "P %d %d %n", &pid, &level, &n) == 2) {
-            char val[2048]; int len = 0; unsigned int b;
-            for (const char *c = line + n; c[0] && c[1] && len < (int)sizeof val && sscanf(c, "%2x", &b) == 1; c += 2) val[len++] = (char)b;
-            set_prop(id, pid, level, val, len);
-        }
-    }
-    fclose(f);
     return 0;
 }
 

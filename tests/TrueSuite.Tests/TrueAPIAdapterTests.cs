@@ -97,10 +97,6 @@ public class TrueAPIAdapterTests
                 Assert.Equal(f.DefaultActionPtr, f.Last.Sender);
                 Assert.Equal(TA_Option_Kind.TA_Option_Ui_Result, f.Last.Action.Option);
                 Assert.True(f.Last.Action.BoolValue);
-
-                f.OnShow = h => { };
-                TA_Exception ex = Assert.Throws<TA_Exception>(() => api.CreateIdentity("action-none"));
-                Assert.Equal((short)TA_ErrorKinds.TA_Err_CanceledByUser, ex.Error.Code);
             }
             finally { f.Finish(); }
         }

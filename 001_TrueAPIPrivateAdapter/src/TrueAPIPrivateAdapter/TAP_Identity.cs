@@ -15,8 +15,8 @@ public class TAP_Identity : TA_Identity
 	}
 
 	/// <summary>
-	/// A method, as C# allows no conversion from the base class; it wraps the existing identity in a new TAP_Identity object on every
-	/// use.
+	/// A method, as C# allows no conversion from the base class; it wraps the existing identity
+	/// in a new TAP_Identity object on every use.
 	/// </summary>
 	public static TAP_Identity op_Implicit(TA_Identity ta_Identity)
 	{
