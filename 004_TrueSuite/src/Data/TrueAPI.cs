@@ -281,14 +281,7 @@ namespace TrueSuite.Data
                     {
                         try
                         {
-                            BitmapImage image = new BitmapImage();
-                            image.BeginInit();
-                            image.CacheOption = BitmapCacheOption.OnLoad;
-                            image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                            image.UriSource = new Uri(fileName);
-                            image.EndInit();
-                            image.Freeze();
-                            _avatarImage = image;
+                            _avatarImage = ShortcutItem.LoadImageFile(fileName);
                         }
                         catch (Exception e)
                         {
