@@ -300,14 +300,14 @@ namespace TrueSuite.Controls
         //This handles the click eveng for the 'Settings' menu.  It results in the 'Control Panel App' screen on the main window to be loaded.
         private void _SettingMenu_Clicked(object sender, RoutedEventArgs e)
         {
-            // Switches the main window to the personal settings view. The main window itself
-            // handles the view change.
-            _MainWindow.View = MainWindow.ViewState.PersonalSetting;
+            // Switches the main window to the personal settings view, or back to the launch view
+            // when that view already shows. The main window itself handles the view change.
+            _MainWindow.View = _MainWindow.View == MainWindow.ViewState.PersonalSetting ? MainWindow.ViewState.Launch : MainWindow.ViewState.PersonalSetting;
         }
 
         private void _SetUpWinPwdRadioButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            _MainWindow.View = MainWindow.ViewState.WindowLogonSetting;
+            _MainWindow.View = _MainWindow.View == MainWindow.ViewState.WindowLogonSetting ? MainWindow.ViewState.Launch : MainWindow.ViewState.WindowLogonSetting;
         }
 
         //This handles the click event on the 'Register' menu item it results in the 'User Registration' dialog box to be loaded.

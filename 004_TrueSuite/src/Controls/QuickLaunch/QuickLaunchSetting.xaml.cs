@@ -119,6 +119,26 @@ namespace TrueSuite.Controls.QuickLaunch
             UpdateMenuState();
         }
 
+        /// <summary>
+        /// Brings back the preloaded web sites once the user confirms, and refreshes the list.
+        /// </summary>
+        private void _RestoreIconsButton_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
+            string caption = Settings.Default.IsBiometriclessVersion ? Settings.Default.AppPEFullName : Settings.Default.AppFullName;
+            if (mainWindow == null || MessageBox.Show(TrueSuite.Properties.Resources.txtRestoreIconsConfirm, caption, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                return;
+            mainWindow.QuickLaunchList.ReloadAllWebShortcuts();
+            mainWindow.UpdateQuickLaunchList();
+        }
+
+        private void _PrintAllButton_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
+            if (mainWindow != null)
+                mainWindow.PrintWebShortcutItems();
+        }
+
         private void UpdateMenuState()
         {
             MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
