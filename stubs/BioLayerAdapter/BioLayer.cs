@@ -17,6 +17,7 @@ namespace BioLayerAdapter
 {
     public class BioLayer
     {
+        private const string InstallKey = "SOFTWARE\\Renvinia\\TrueSuite";
         private static readonly object s_lock = new object();
         private static string s_dataFile;
 
@@ -106,7 +107,6 @@ namespace BioLayerAdapter
             public Dictionary<FVType, List<string>> FV = new Dictionary<FVType, List<string>>();
             public Dictionary<CERTType, Cert> Certs = new Dictionary<CERTType, Cert>();
             public int ProfileVersion2State;
-            public uint OTPType;
             public long ShortcutXmlTime;
 
             public WebSite FindWebSite(string strDomain)
@@ -549,13 +549,25 @@ namespace BioLayerAdapter
 
         #region One-time passwords
 
+        /// <summary>
+        /// The kind of one-time password the installation offers: the DWORD OTPType in the install key,
+        /// beside TBA_HOME (absent: 0).
+        /// </summary>
         public bool GetOTPType(ref uint iOTPType)
         {
-            uint value = 0;
-            if (!Read(store => { value = store.OTPType; return true; }))
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(InstallKey))
+                {
+                    object value = (key != null) ? key.GetValue("OTPType") : null;
+                    iOTPType = (value is int) ? (uint)(int)value : 0;
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
                 return false;
-            iOTPType = value;
-            return true;
+            }
         }
 
         /// <summary>
@@ -730,7 +742,7 @@ namespace BioLayerAdapter
         {
             try
             {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Renvinia\\TrueSuite"))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(InstallKey))
                 {
                     string strHome = (key != null) ? key.GetValue("TBA_HOME") as string : null;
                     if (string.IsNullOrEmpty(strHome))

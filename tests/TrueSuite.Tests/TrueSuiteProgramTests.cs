@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Resources;
+using ProfileManagement;
 using Xunit;
 
 /// <summary>
 /// The WPF program does not run here; these check what its build hands to WPF on Windows.
 /// </summary>
+[Collection("BioLayerStore")]
 public class TrueSuiteProgramTests
 {
     static Dictionary<string, object> ReadResources(string name)
@@ -36,5 +38,27 @@ public class TrueSuiteProgramTests
             "txtRegisterNowText", "txtRegisterLaterText", "txtSave", "txtCancel", "txtYes", "txtNo", "txtWinPwdSetUp", "txtResumeSetup",
             "txtSettingRestoreIcons", "txtRestoreIconsConfirm", "txtPrintAll" })
             Assert.False(string.IsNullOrEmpty(strings.ContainsKey(label) ? strings[label] as string : null), label);
+    }
+
+    [Fact]
+    public void ExportAndImportDialogsListTheFileThatAnExportWrites()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "filter-" + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            var collection = new UserProfileCollection();
+            collection.UserProfiles.Add(new UserProfileVersion3());
+            Assert.Equal(UserProfileStatus.Success, CPMPersistentManager.GetInstance().Save(collection, "pw", Path.Combine(dir, "name")));
+            string written = Path.GetFileName(Directory.GetFiles(dir)[0]);
+
+            // txtExportFilter: "description|pattern|description|pattern"; the first pattern is the profile type.
+            string[] filter = ((string)ReadResources("TrueSuite.Properties.Resources.resources")["txtExportFilter"]).Split('|');
+            Assert.Equal("name" + filter[1].TrimStart('*'), written);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
     }
 }

@@ -499,6 +499,7 @@ namespace TrueSuite.Data
                 if (item.Uri != null && !list.Any(i => i.Equals(item)))
                 {
                     item.Kind = ShortcutKind.Application;
+                    item.ThumbnailFileName = null;
                     item.ThumbnailPath = item.Uri.LocalPath;
                     item.MacroFinger |= MacroFinger(item.UriString);
                     list.Add(item);

@@ -208,7 +208,7 @@ namespace TrueSuite.Util
                 // count that drives progress.
                 _firstTime = true;
                 _goodSwipeCount = 0;
-                if (((MainWindow)Application.Current.MainWindow).View == MainWindow.ViewState.WindowLogonSetting)
+                if (((MainWindow)Application.Current.MainWindow).View == MainWindow.ViewState.FirstEnrollment)
                 {
                     if (((MainWindow)Application.Current.MainWindow)._DefaultFingerIndex)
                         _swipeStatusMessage = TrueSuite.Properties.Resources.txtSwipeRightIndex + "\n\n" + TrueSuite.Properties.Resources.txtSwipeHint;

@@ -31,9 +31,9 @@ namespace TrueSuite.Util
             // margins of 48 on every side gives 720×960.
             _PrintablePageSize = new Size(pageSize.Width - margin.Left - margin.Right, pageSize.Height - margin.Top - margin.Bottom);
 
-            _PageMargin = margin;
             _ShortCutitemPages = new List<WrapPanel>();
             _ShortCutitemPages.Add(_CreateNewPage());
+            _PageMargin = margin;
         }
 
         /// <summary>
@@ -62,7 +62,6 @@ namespace TrueSuite.Util
         private WrapPanel _CreateNewPage()
         {
             WrapPanel newPage = new WrapPanel();
-            newPage.Margin = _PageMargin;
             return newPage;
         }
 

@@ -91,13 +91,14 @@ namespace TrueSuite.Controls.QuickLaunch
         }
 
         /// <summary>
-        /// Asks for the Windows password (twice when none is set yet) and hands it to the
-        /// fingerprint logon.
+        /// Asks for the Windows password (twice when the account has none yet) and hands it to
+        /// the fingerprint logon.
         /// </summary>
         private void _SetPasswordButton_Click(object sender, RoutedEventArgs e)
         {
             Password dlg = new Password();
-            dlg.ShowCreatePassword = !Settings.Default.IsSetWindowsPW;
+            dlg.ShowCreatePassword = Enrollment.IsEmptyWindowsPassword();
+            dlg._PasswordHintText.Text = dlg.ShowCreatePassword ? TrueSuite.Properties.Resources.txtCreatePasswordHint : TrueSuite.Properties.Resources.txtEnterPasswordHint;
             if (dlg.ShowDialog() == true)
             {
                 if (BioLayConvert.SetPlainCredential(dlg.PasswordValue) == 0)
