@@ -36,7 +36,7 @@ public class TrueSuiteProgramTests
         var strings = ReadResources("TrueSuite.Properties.Resources.resources");
         foreach (string label in new[] { "txtRegisterSoftware", "txtNotShowAgain", "txtRegister", "txtRegisterHintMsg", "txtRegisterMsg1",
             "txtRegisterNowText", "txtRegisterLaterText", "txtSave", "txtCancel", "txtYes", "txtNo", "txtWinPwdSetUp", "txtResumeSetup",
-            "txtSettingRestoreIcons", "txtRestoreIconsConfirm", "txtPrintAll" })
+            "txtSettingRestoreIcons", "txtRestoreIconsConfirm", "txtPrintAll", "txtFirstName", "txtLastName", "txtCountry", "txtEmail", "txtZip" })
             Assert.False(string.IsNullOrEmpty(strings.ContainsKey(label) ? strings[label] as string : null), label);
     }
 
