@@ -24,7 +24,9 @@ namespace TrueAPIAdapter.Events {
         /// </summary>
         public virtual void Finish() {
             UInt32 h = ((UInt32)(TA_Handle) mContext != 0) ? mContext.RawHandle : 0;
-            mFactoryMap.Remove(h);
+            HandlerFactory current;
+            if (mFactoryMap.TryGetValue(h, out current) && current == this)
+                mFactoryMap.Remove(h);
         }
 
         public TA_Context Context {
