@@ -243,8 +243,8 @@ namespace ProfileManagement
                     // touch-settings read below decides whether loading carries on.
                     bRet = false;
                     // Only the first sync account is used. A successful read that returns an empty
-                    // list throws here, and the catch turns that into a failed load.
-                    if ((listSyncID[0].Account != "") && (listSyncID[0].Account != null) 
+                    // list leaves the user without sync account details.
+                    if ((listSyncID.Count > 0) && (listSyncID[0].Account != "") && (listSyncID[0].Account != null) 
                         && (listSyncID[0].Password != "") && (listSyncID[0].Password != null) 
                         && (listSyncID[0].IsActive != 0) && (listSyncID[0].IsLogoned != 0))
                     {
