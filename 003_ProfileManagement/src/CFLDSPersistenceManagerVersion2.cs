@@ -528,6 +528,8 @@ namespace ProfileManagement
             }
             catch (Exception ex)
             {
+                bRet = false;
+                objUserCollection_out = null;
                 m_objLogger.Trace("Exception Occured in CFLDSPersistenceManagerVersion2::Load():", ex.Message);
             }
             finally
