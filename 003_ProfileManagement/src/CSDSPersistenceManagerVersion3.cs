@@ -434,8 +434,9 @@ namespace ProfileManagement
 
                             // A preloaded shortcut is rebuilt from the ShortcutsIconRef.xml entry
                             // whose UniqueID matches its Guid, taking Url, FullAddr and Ratio from
-                            // that entry. A preloaded shortcut with no match is left out of the
-                            // written list entirely.
+                            // that entry. A preloaded shortcut with no match is written with its
+                            // stored values.
+                            bool bFound = false;
                             if (objShortcut.IsPreloaded == 1)
                             {
                                 foreach (ShortcutItem preloadShortcut in objPreloadShortcutList)
@@ -470,11 +471,12 @@ namespace ProfileManagement
 
                                         // The first matching Guid wins, and later duplicates in
                                         // the XML are ignored.
+                                        bFound = true;
                                         break;
                                     }
                                 }
                             }
-                            else
+                            if (!bFound)
                             {
                                 objWebShortcut.Url = objShortcut.Url;
                                 objWebShortcut.FullAddr = objShortcut.FullAddr;
