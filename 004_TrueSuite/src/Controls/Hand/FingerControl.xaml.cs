@@ -489,10 +489,11 @@ namespace TrueSuite.Controls.Hand
                     // copy is then removed, so the item moves rather than being duplicated.
                     if (fingerControl._ItemToAddAfterEnrollment != null)
                     {
-                        fingerControl.AddIcon(fingerControl._ItemToAddAfterEnrollment);
+                        bool added = fingerControl.AddIcon(fingerControl._ItemToAddAfterEnrollment);
                         if (fingerControl._DragSourceFinger != null)
                         {
-                            fingerControl._DragSourceFinger._FingerIconList.Remove(fingerControl._ItemToAddAfterEnrollment);
+                            if (added)
+                                fingerControl._DragSourceFinger._FingerIconList.Remove(fingerControl._ItemToAddAfterEnrollment);
                             fingerControl._DragSourceFinger = null;
                         }
 
@@ -614,7 +615,9 @@ namespace TrueSuite.Controls.Hand
         {
             bool success = false;
             // Check if the finger already has this item.
-            ShortcutItem existingItem = GetActualShortcutItem(icon);
+            ShortcutItem existingItem = (icon == null) ? null : GetActualShortcutItem(icon);
+            if (existingItem == null)
+                return success;
 
             // Action items must be alone on a finger. An Action cannot join a non-empty list, and
             // nothing can join a list whose first item is an Action. This check runs before the
