@@ -208,6 +208,8 @@ namespace TrueSuite.Controls.Hand
             // The handler removes itself, so the initial fill runs once even if the control is
             // loaded again.
             this.Loaded -= new RoutedEventHandler(HotFingerControl_Loaded);
+            _FingerIconList.CollectionChanged -= new NotifyCollectionChangedEventHandler(FingerIconList_CollectionChanged);
+            _FingerIconList.Clear();
 
             MainWindow main = System.Windows.Application.Current.MainWindow as MainWindow;
             // When the main window is not a MainWindow, the list stays empty, but the count,
@@ -456,7 +458,7 @@ namespace TrueSuite.Controls.Hand
             // An Action item must stay alone on a finger. Adding one to a non-empty finger, or
             // adding anything to a finger that holds one, is refused. This check runs before the
             // limit check, so the solo message takes precedence.
-            if ((actualItem.Kind == ShortcutKind.Action && _FingerIconList.Count != 0) || 
+            if ((actualItem != null && actualItem.Kind == ShortcutKind.Action && _FingerIconList.Count != 0) || 
                 (_FingerIconList.Count > 0 && _FingerIconList[0].Kind == ShortcutKind.Action))
             {
                 ShowActionItemsSoloError();
@@ -465,7 +467,7 @@ namespace TrueSuite.Controls.Hand
             {
                 ShowTooManyIconsError();
             }
-            else if (CanAddIcon(actualItem))
+            else if (actualItem != null && CanAddIcon(actualItem) && !_FingerIconList.Contains(actualItem))
             {
                 // For the first shortcut, the add is refused if the hotkey number is already
                 // registered by another program. The list is left unchanged, and false is
