@@ -114,7 +114,7 @@ namespace TrueSuite.Controls
             // The overlay child is measured even though it lives in another window, so this
             // control reserves space for it in layout. The size is clamped to the constraint.
             FrameworkElement elem = (this.OverlayChild ?? this.Content) as FrameworkElement;
-            Size ret = constraint;
+            Size ret = new Size();
             if (elem != null)
             {
                 elem.Measure(constraint);
