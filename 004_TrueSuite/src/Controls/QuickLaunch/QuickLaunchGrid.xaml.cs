@@ -796,9 +796,9 @@ namespace TrueSuite.Controls.QuickLaunch
 
         private void _ListView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            // Make the first column fill whatever width the fixed second column leaves. A negative
-            // result, when the list is narrower than the second column, would throw.
-            _FirstColumn.Width = _ListView.ActualWidth - _SecondColumn.ActualWidth;
+            // Make the first column fill whatever width the fixed second column leaves. The result
+            // is kept at zero or more, since a negative width would throw.
+            _FirstColumn.Width = Math.Max(0, _ListView.ActualWidth - _SecondColumn.ActualWidth);
         }
 
     }
