@@ -882,9 +882,8 @@ namespace TrueSuite.Data
 
                             // Items are deduplicated by the UniqueID read before
                             // PopulateAppShorcutItem, which overwrites it with a new Guid. Entries
-                            // with no id all share the null or empty key, so only the first such
-                            // entry across all files is kept.
-                            if (PopulateAppShorcutItem(ref shortcutitem, false) && !UniqueIdList.Contains(uniqueId))
+                            // with no id are never treated as duplicates, so each one is kept.
+                            if (PopulateAppShorcutItem(ref shortcutitem, false) && (string.IsNullOrEmpty(uniqueId) || !UniqueIdList.Contains(uniqueId)))
                             {
                                 UniqueIdList.Add(uniqueId);
                                 appItems.Add(shortcutitem);
