@@ -534,10 +534,12 @@ namespace TrueSuite.Dialogs
             bool bypassCheckIsChecked = false;
 
 
-            // With no image chosen, _thumbnailImage is null. Path.GetDirectoryName and
-            // Path.GetFileName then return null, and the thumbnail reload below is skipped.
-            this._selectedItem.ThumbnailPath = Path.GetDirectoryName(_thumbnailImage);
-            this._selectedItem.ThumbnailFileName = Path.GetFileName(_thumbnailImage);
+            // With no image chosen, _thumbnailImage is null and the stored thumbnail path is kept.
+            if (_thumbnailImage != null)
+            {
+                this._selectedItem.ThumbnailPath = Path.GetDirectoryName(_thumbnailImage);
+                this._selectedItem.ThumbnailFileName = Path.GetFileName(_thumbnailImage);
+            }
             Data.ShortcutKind kind = (Data.ShortcutKind)(this._FilterCombo.SelectedItem as System.Windows.Controls.ComboBoxItem).Tag;
             this._selectedItem.Kind = kind;
             // UpdateShortCut runs after the path and kind are set, so it sees both new values.
@@ -548,9 +550,9 @@ namespace TrueSuite.Dialogs
                 this._selectedItem.Thumbnail = this._selectedItem.GetThumbSource(this._selectedItem.ThumbnailPath, this._selectedItem.ThumbnailFileName);
             }
 
-            // For these two titles, the icon is also copied to the first other entry with the same
-            // title but a different kind. The loop stops after that one entry.
-            if (this._selectedItem.Title.ToLower() == "ebay" || this._selectedItem.Title.ToLower() == "paypal")
+            // For these two titles, a newly chosen icon is also copied to the first other entry with
+            // the same title but a different kind. The loop stops after that one entry.
+            if (this._thumbnailImage != null && (this._selectedItem.Title.ToLower() == "ebay" || this._selectedItem.Title.ToLower() == "paypal"))
             {
                 foreach (Data.ShortcutItem item in this._MainWindow.QuickLaunchList)
                 {
