@@ -1104,7 +1104,10 @@ namespace TrueSuite.Dialogs
                 {
                     m_SWupdateHint.Text = Properties.Resources.txtSelectUpdate;
                     _InstallProgressTimer.Stop();
-                    m_pThisWindow.EndASU();
+                    foreach (CheckBox checkFeatureItem in m_ListBox.Items)
+                    {
+                        checkFeatureItem.IsEnabled = true;
+                    }
                     UpdateProgress(0, "");
 
                     _Update.Visibility = System.Windows.Visibility.Visible;
