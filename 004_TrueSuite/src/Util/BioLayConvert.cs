@@ -269,6 +269,7 @@ namespace TrueSuite.Util
         public Setting m_Setting;
     }
 
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct TS_URL
     {
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = STRING_SIZE)]
