@@ -48,6 +48,7 @@ namespace TrueSuite.Util
         /// </summary>
         static BioLayConvert.ConversationCallbackDelegate _enrollCallback;
         static BioLayConvert.teTM_FINGER_INDEX[] m_FingerIndex = new BioLayConvert.teTM_FINGER_INDEX[10];
+        static private int m_FingerCount = 0;
         /// <summary>
         /// Kept in a static field for the same reason as _enrollCallback, because the service keeps
         /// calling it after registration.
@@ -117,7 +118,8 @@ namespace TrueSuite.Util
         static public void CancelEnrollment()
         {
             // Subscribers get Cancelled before the service is told to abort.
-            OnEnrollmentCompleted(EnrollReslt.Cancelled);
+            if (OnEnrollmentCompleted != null)
+                OnEnrollmentCompleted(EnrollReslt.Cancelled);
             if (_pVid != IntPtr.Zero)
             {
                 bool hr=true;
@@ -154,14 +156,16 @@ namespace TrueSuite.Util
                 // Entries past the returned count would otherwise keep fingers from an older read.
                 Array.Clear(m_FingerIndex, 0, m_FingerIndex.Length);
                 int result = BioLayConvert.GetEnrollment(ref count, m_FingerIndex);
+                m_FingerCount = count;
 
                 _firstTime = false;
 
                 LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, string.Format("GetEnrollment() function returned {0}", result));
             }
 
-            foreach (BioLayConvert.teTM_FINGER_INDEX i in m_FingerIndex)
+            for (int j = 0; j < Math.Min(m_FingerCount, m_FingerIndex.Length); j++)
             {
+                BioLayConvert.teTM_FINGER_INDEX i = m_FingerIndex[j];
                 if ((UInt32)i == (UInt32)finger)
                 {
                     ret = true;
