@@ -590,11 +590,13 @@ namespace TrueSuite
                 mmi.ptMaxSize.x = Math.Abs(rcWorkArea.right - rcWorkArea.left);
                 mmi.ptMaxSize.y = Math.Abs(rcWorkArea.bottom - (rcWorkArea.top));
 
-                // Converts MainWindow's minimum size from DIPs to device pixels. At 144 DPI,
-                // MinWidth 800 becomes 1200. Every window, dialogs included, uses the main
-                // window's limits.
-                mmi.ptMinTrackSize.x = (int)WindowBase.ConvertDIPixelsToPixels(Application.Current.MainWindow.MinWidth);
-                mmi.ptMinTrackSize.y = (int)WindowBase.ConvertDIPixelsToPixels(Application.Current.MainWindow.MinHeight);
+                // Converts the window's minimum size from DIPs to device pixels. At 144 DPI,
+                // MinWidth 800 becomes 1200. Each window, dialogs included, uses its own
+                // limits.
+                HwndSource source = HwndSource.FromHwnd(hwnd);
+                Window window = (source != null ? source.RootVisual as Window : null) ?? Application.Current.MainWindow;
+                mmi.ptMinTrackSize.x = (int)WindowBase.ConvertDIPixelsToPixels(window.MinWidth);
+                mmi.ptMinTrackSize.y = (int)WindowBase.ConvertDIPixelsToPixels(window.MinHeight);
             }
             // The adjusted struct has to be written back to lParam, or Windows never sees the
             // changes.
