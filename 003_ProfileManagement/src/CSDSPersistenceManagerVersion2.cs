@@ -992,6 +992,8 @@ namespace ProfileManagement
             }
             catch (Exception ex)
             {
+                bReturn = false;
+                objUserCollection_out = null;
                 m_objLogger.Trace("Exception Occured in CSDSPersistenceManagerVersion2::LoadQLIcon():", ex.Message);
             }
             finally
@@ -1256,6 +1258,8 @@ namespace ProfileManagement
             }
             catch (Exception ex)
             {
+                bReturn = false;
+                objUserCollection_out = null;
                 m_objLogger.Trace("Exception Occured in CSDSPersistenceManagerVersion2::LoadQLDS():", ex.Message);
             }
             finally
@@ -1455,6 +1459,8 @@ namespace ProfileManagement
             }
             catch (Exception ex)
             {
+                bReturn = false;
+                objUserCollection_out = null;
                 m_objLogger.Trace("Exception Occured in CSDSPersistenceManagerVersion2::LoadQLImage():", ex.Message);
             }
             finally

@@ -354,6 +354,8 @@ namespace ProfileManagement
             }
             catch (Exception ex)
             {
+                bRet = false;
+                objUserCollection_out = null;
                 m_objLogger.Trace("Exception Occured in CWDSPersistenceManagerVersion2::Load():", ex.Message);
             }
             finally
