@@ -629,7 +629,7 @@ namespace TrueSuite.Controls.Hand
             else if (_FingerIconList.Count >= Settings.Default.FingerShortcutLimit)
             {
                     ShowTooManyIconsError();
-            } else if(CanAddIcon(existingItem))
+            } else if(CanAddIcon(existingItem) && !_FingerIconList.Contains(existingItem))
             { 
 
                 // Adding to the list raises FingerIconList_CollectionChanged, which creates the
