@@ -53,7 +53,10 @@ public class TrueAPIAdapterTests
     {
         using (TAP_TrueAPI api = new TAP_TrueAPI())
         {
+            // A factory made earlier for the same context, finished after the new one replaced it.
+            DialogFactory replaced = new DialogFactory(api.Context);
             DialogFactory f = new DialogFactory(api.Context);
+            replaced.Finish();
             try
             {
                 f.OnShow = h => h.OnAction(new TA_Option(TA_Option_Kind.TA_Option_Ui_Result, true), true);
