@@ -76,15 +76,12 @@ internal class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool DispatchSyncCallback(TA_SyncCallback type, void* pParam, void* pContext)
 	{
-		TAP_SyncSession session = null;
-		IntPtr ptr = new IntPtr(pContext);
-		session = TAP_SyncSession.Find(ptr);
+		TAP_SyncSession session = TAP_SyncSession.Find(new IntPtr(pContext));
 		if (session != null)
 		{
-			IntPtr intPtr = new IntPtr(pParam);
 			// The native callback type is cast directly to TAP_SyncCallback, so both enums must
 			// keep the same numeric values.
-			return session.OnCallback(new CallbackEventArgs((TAP_SyncCallback)type, intPtr));
+			return session.OnCallback(new CallbackEventArgs((TAP_SyncCallback)type, new IntPtr(pParam)));
 		}
 		// Returning true when no session matches the context lets the native sync continue instead
 		// of stopping on an unknown or already removed session.

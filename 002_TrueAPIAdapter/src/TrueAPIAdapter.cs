@@ -17,21 +17,17 @@ namespace TrueAPIAdapter
         public TA_String(string ta_String)
         {
             byte[] utf8StringBytes = null;
-            byte[] stringBytes = null;
             System.Text.UTF8Encoding encoding = null;
             utf8StringBytes = null;
-            stringBytes = null;
             encoding = new System.Text.UTF8Encoding();
             utf8StringBytes = encoding.GetBytes(ta_String);
             int byteCount = 0;
             m_TA_String = new sbyte[utf8StringBytes.Length];
-            stringBytes = utf8StringBytes;
             // Each byte is reinterpreted as sbyte, so bytes 128-255 become negative values;
             // ToString casts them back unchanged.
-            foreach (byte aByte in stringBytes)
+            foreach (byte aByte in utf8StringBytes)
             {
-                sbyte by = (sbyte)aByte;
-                m_TA_String[byteCount] = by;
+                m_TA_String[byteCount] = (sbyte)aByte;
                 ++byteCount;
             }
         }
@@ -74,7 +70,7 @@ namespace TrueAPIAdapter
             byte[] stringBytes = null;
             string utf16String = null;
             // An empty array yields an empty string without running the decoder.
-            if (m_TA_String.Length == (int)0)
+            if (m_TA_String.Length == 0)
             {
                 utf16String = "";
             }
@@ -95,8 +91,7 @@ namespace TrueAPIAdapter
         {
             // Both sides are decoded to text and re-encoded, so a null operand throws when its
             // bytes are read.
-            TA_String ta = new TA_String((string)ta_left + (string) ta_right);
-            return (ta);
+            return new TA_String((string)ta_left + (string) ta_right);
         }
 
         public static implicit operator sbyte[](TA_String ta_String)
@@ -106,14 +101,12 @@ namespace TrueAPIAdapter
 
         public static implicit operator TA_String(string ta_String)
         {
-            TA_String ta = new TA_String(ta_String);
-            return (ta);
+            return new TA_String(ta_String);
         }
 
         public static implicit operator TA_String(sbyte[] ta_String)
         {
-            TA_String ta = new TA_String(ta_String);
-            return (ta);
+            return new TA_String(ta_String);
         }
     }
 
@@ -172,7 +165,7 @@ namespace TrueAPIAdapter
             TA_ErrorKinds ta_ErrorKind = (TA_ErrorKinds)ta_Error.m_TA_Error;
             // Gives null when the code has no named member, so the exception message falls back to
             // the default.
-            return  System.Enum.GetName(((TA_ErrorKinds)ta_ErrorKind).GetType(), ta_ErrorKind);
+            return  System.Enum.GetName(ta_ErrorKind.GetType(), ta_ErrorKind);
         }
         [return : MarshalAs(UnmanagedType.U1)]
         public static implicit operator bool (TA_Error ta_Error)

@@ -24,8 +24,7 @@ namespace TrueAPIPrivateAdapter
         /// </summary>
         public static TAP_Context op_Implicit(TA_Context ta_Context)
         {
-            TAP_Context ctx = new TAP_Context(ta_Context);
-            return ctx;
+            return new TAP_Context(ta_Context);
         }
     }
 }

@@ -20,8 +20,7 @@ public class TAP_Identity : TA_Identity
 	/// </summary>
 	public static TAP_Identity op_Implicit(TA_Identity ta_Identity)
 	{
-		TAP_Identity tAP_Identity = new TAP_Identity(ta_Identity);
-		return tAP_Identity;
+		return new TAP_Identity(ta_Identity);
 	}
 
 	/// <summary>

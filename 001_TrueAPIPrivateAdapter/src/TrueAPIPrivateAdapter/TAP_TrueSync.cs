@@ -38,21 +38,21 @@ namespace TrueAPIPrivateAdapter
             public unsafe TAP_SyncObjState State
             {
                 // Reads the first 32-bit field of the native record as the state.
-                get { TAP_SyncObjState retVal = ((TAP_SyncObjState)(*(int*)mpNative)); return retVal; }
+                get { return (TAP_SyncObjState)(*(int*)mpNative); }
             }
 
             public bool IsNew
             {
                 // Tests bit value 4 of Flags.
                 [return: MarshalAs(UnmanagedType.U1)]
-                get {bool retVal = ((Flags & UInt32.Parse("4"))) != 0; return retVal;}
+                get {return (Flags & 4u) != 0;}
             }
 
             public bool IsMissing
             {
                 // Tests bit value 8 of Flags.
                 [return: MarshalAs(UnmanagedType.U1)]
-                get { bool retVal = ((Flags & UInt32.Parse("8"))) != 0; return retVal; }
+                get { return (Flags & 8u) != 0; }
             }
         }
 
@@ -87,14 +87,14 @@ namespace TrueAPIPrivateAdapter
             public unsafe Int32 Id
             {
                 // The id is the first 32-bit field of the native record.
-                get { Int32 retVal = *(int*)mpNative; return retVal; }
+                get { return *(int*)mpNative; }
             }
 
             public bool NeedsResolve
             {
                 // True for Partial and for every state ordered after it in TAP_SyncObjState.
                 [return: MarshalAs(UnmanagedType.U1)] 
-                get { bool retVal = (Client.State >= TAP_SyncObjState.TA_SyncObjState_Partial); return retVal; }
+                get { return Client.State >= TAP_SyncObjState.TA_SyncObjState_Partial; }
             }
         }
 
@@ -102,7 +102,7 @@ namespace TrueAPIPrivateAdapter
         {
             public unsafe TAP_SyncClass Class
             {
-                get { TAP_SyncClass retVal = ((TAP_SyncClass)(*(int*)mpNative)); return retVal; }
+                get { return (TAP_SyncClass)(*(int*)mpNative); }
             }
         }
 
@@ -184,8 +184,7 @@ namespace TrueAPIPrivateAdapter
                 // native addresses.
                 mKey = mLastKey;
                 mLastKey = mLastKey + 1;
-                IntPtr key = new IntPtr(mKey);
-                mSessions.Add(key, this);
+                mSessions.Add(new IntPtr(mKey), this);
 
                 if (callback != null)
                 {
@@ -227,8 +226,7 @@ namespace TrueAPIPrivateAdapter
             {
                 // No subscribers gives false. With several handlers, the last handler's return
                 // value wins.
-                bool retVal = Callback != null ? Callback(this, e) : false;
-                return retVal;
+                return Callback != null ? Callback(this, e) : false;
             }
             
             /// <summary>
@@ -260,7 +258,7 @@ namespace TrueAPIPrivateAdapter
                 {
                     // A native result of -96 is reported as false rather than thrown. Any other
                     // negative code raises TA_Exception.
-                    if (nRetVal == -96)
+                    if (nRetVal == (short)TA_ErrorKinds.TA_Err_SyncPartialFailure)
                     {
                         bRetVal = false;
                     }
@@ -289,8 +287,7 @@ namespace TrueAPIPrivateAdapter
                 nRetVal = NativeAPI.Module1.TA_Sync_Free(mSession, pObjects);
                 if (nRetVal >= 0)
                 {
-                    IntPtr key = this.Key;
-                    mSessions.Remove(key);
+                    mSessions.Remove(this.Key);
                     // A zero id makes later Dispose calls skip the native free, so disposing twice
                     // is harmless.
                     mSession = 0;
@@ -311,8 +308,7 @@ namespace TrueAPIPrivateAdapter
             {
                 get
                 {
-                    IntPtr key = new IntPtr(mKey);
-                    return key;
+                    return new IntPtr(mKey);
                 }
             }
 

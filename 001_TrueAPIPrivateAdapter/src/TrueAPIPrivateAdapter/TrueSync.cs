@@ -235,8 +235,7 @@ namespace TrueAPIPrivateAdapter
             /// </summary>
             public unsafe NativeAPI.TA_SyncObjArray* GetPtr()
             {
-                NativeAPI.TA_SyncObjArray* result = this.mpNative;
-                return result;
+                return this.mpNative;
             }
 
             /// <summary>

@@ -34,12 +34,12 @@ namespace TrueAPIAdapter.Events {
         }
 
         public unsafe IntPtr DefaultActionPtr {
-            get { IntPtr p = mGlobalActionPtr; return p; }
+            get { return mGlobalActionPtr; }
         }
 
         public abstract Handler CreateHandler(UInt32 contextHandle, IntPtr eventContext, IntPtr fnSendAction);
 
-        public virtual bool InterceptsActions() { bool b = false; return b; }
+        public virtual bool InterceptsActions() { return false; }
 
         /// <summary>
         /// Native event callback: finds the factory by context handle, then the handler by event
@@ -49,9 +49,7 @@ namespace TrueAPIAdapter.Events {
                                                             NativeAPI.TA_Event_Kind eventKind, NativeAPI.tagTA_Option *pOption) {
             HandlerFactory f = null;
             Handler h = null;
-            short retcode;
             TA_Option option = null;
-            TA_Exception tex = null;
 
             f = null;
             // Get the handler factory...if we get it from this TA_Context, fine
@@ -97,20 +95,17 @@ namespace TrueAPIAdapter.Events {
                 // in the option in place of the API's action sender.
 
                 if (bIsFirstActionReceiver) {
-                    IntPtr pSendaction = f.DefaultActionPtr;
                     // Replaces the API's sender in the managed copy only; the native option keeps
                     // its value.
-                    option.PtrValue = pSendaction;
+                    option.PtrValue = f.DefaultActionPtr;
                 }
                 ec = new IntPtr(pEventContext);
                 
                 h.OnEvent(ec, (Events.TA_Event_Kind) eventKind, option);
             } catch(TrueAPIAdapter.TA_Exception caughtTex) {
-                tex = caughtTex;
                 // The handler's error code goes back to the API; state updates below are skipped
                 // for this event.
-                retcode = (short)tex.Error.Code;
-                return retcode;
+                return caughtTex.Error.Code;
             }
 
             // Mark the handler as running once the dialog is shown.
@@ -124,8 +119,7 @@ namespace TrueAPIAdapter.Events {
                 // Prepare.
                 f.mHandlerMap.Remove(ec);
             }
-            retcode = 0;
-            return retcode;
+            return 0;
         }       // end of global event handler
 
         /// <summary>
@@ -133,10 +127,8 @@ namespace TrueAPIAdapter.Events {
         /// unknown context are ignored.
         /// </summary>
         public unsafe static void GlobalActionHandler(void *pEventContext, NativeAPI.tagTA_Option *pOption, SByte bTerminate) { 
-            HandlerFactory f = null;
             Handler h = null;
 
-            f = null;
             h = null;
 
             // Look in all the factories for the event context

@@ -38,14 +38,11 @@ namespace TrueAPIAdapter.Events {
 		public unsafe TA_Option(NativeAPI.tagTA_Option* pOption) { 
 			mOption = (TA_Option_Kind) (*(Int32*)pOption);
 			mType = (TA_Type_Kind) (*(Int32*)((byte*)pOption + 4));
-			bool b;
-			TA_String tstr = null;
 
 			switch (mType) {
 			case TA_Type_Kind.TA_Type_Bool:
 				// Only the first byte at offset 8 is read; any nonzero byte counts as true.
-				b = (*((byte*)pOption + 8) != 0) ? true : false;
-				mValue = b;
+				mValue = (*((byte*)pOption + 8) != 0) ? true : false;
 				break;
 			case TA_Type_Kind.TA_Type_SInt32:
 				// The option kind is typed as a TA_Option_Kind, but for some options the integer
@@ -65,14 +62,12 @@ namespace TrueAPIAdapter.Events {
 				break;
 			case TA_Type_Kind.TA_Type_Ptr:
 				// The full pointer is read, as wide as the process.
-				IntPtr p = *(IntPtr*)((Byte*)pOption + 8);
-  				mValue = p; 
+				mValue = *(IntPtr*)((Byte*)pOption + 8);
 				break;
 			case TA_Type_Kind.TA_Type_UTF8:
 				// A UTF-8 value is stored inline from offset 8 rather than as a pointer to text.
 				sbyte* p2 = (sbyte*)((Byte*)pOption + 8);
-				tstr = new TA_String(p2);
-				mValue = tstr.ToString();
+				mValue = new TA_String(p2).ToString();
 				break;
 			default:
 				throw new TA_Exception((TA_Error)TA_ErrorKinds.TA_Err_ParameterInvalid);
@@ -121,11 +116,9 @@ namespace TrueAPIAdapter.Events {
 					// gives null.
 					if (mValue.GetType().IsEnum)
 						return Enum.GetName(mValue.GetType(), mValue);
-					int n = IntValue;
-					return n.ToString();
+					return IntValue.ToString();
 				case TA_Type_Kind.TA_Type_Ptr:
-					IntPtr p = this.PtrValue;
-					return String.Format("{0:X}", (long)p);
+					return String.Format("{0:X}", (long)this.PtrValue);
 				case TA_Type_Kind.TA_Type_UTF8:
 					return StrValue;
 				}
