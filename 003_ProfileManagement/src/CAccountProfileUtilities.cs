@@ -83,7 +83,7 @@ namespace ProfileManagement
                     {
                         objProfile.AccountSID.GetBinaryForm(space, 0);
 
-                        bySID = (byte[])space;
+                        bySID = space;
 
                         iSIDSize = objProfile.AccountSID.BinaryLength;
 

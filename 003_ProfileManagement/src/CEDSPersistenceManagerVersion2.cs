@@ -255,17 +255,17 @@ namespace ProfileManagement
                     }
 
 
-                    object objCener = null;
+                    object objEDS = null;
                     object objIndependentSetting = null;
                     object objItem = null;
                     // These types need public parameterless constructors. When decryption
-                    // succeeds, objCener is replaced by the decrypted object. The blank settings
+                    // succeeds, objEDS is replaced by the decrypted object. The blank settings
                     // and item instances only confirm that the types can be built and are
                     // overwritten later.
-                    objCener = System.Activator.CreateInstance(UserCollectionType);
+                    objEDS = System.Activator.CreateInstance(UserCollectionType);
                     objIndependentSetting = System.Activator.CreateInstance(IndepedentSettingType);
                     objItem = System.Activator.CreateInstance(UserItemType);
-                    if (objCener == null || objIndependentSetting == null || objItem == null)
+                    if (objEDS == null || objIndependentSetting == null || objItem == null)
                     {
                         return false;
                     }
@@ -289,7 +289,7 @@ namespace ProfileManagement
                         string strIV = System.Text.Encoding.ASCII.GetString(md5Hash.ComputeHash(System.Text.Encoding.ASCII.GetBytes(objCert.Cert3)));               
 
                         CAESEncrypt objCAESEncrypt = new CAESEncrypt();
-                        bRet = objCAESEncrypt.DecryptObjectFromFile(strFileName, strKey, strIV, out objCener);                        
+                        bRet = objCAESEncrypt.DecryptObjectFromFile(strFileName, strKey, strIV, out objEDS);                        
                     }
 
                     if (bRet == true)
@@ -298,7 +298,7 @@ namespace ProfileManagement
 
                         // Reset here so that a null decrypted object makes the load fail.
                         bRet = false;
-                        if (objCener != null)
+                        if (objEDS != null)
                         {
                             m_objLogger.Trace("Construct EDSUserCollection Successfully");                                                                                        
 
@@ -310,7 +310,7 @@ namespace ProfileManagement
                             pi = UserCollectionType.GetProperty("IndepedentSetting");
                             if (pi != null && "IndepedentSetting" == pi.Name)
                             {
-                                objIndependentSetting = pi.GetValue(objCener, null);
+                                objIndependentSetting = pi.GetValue(objEDS, null);
                                 if (objIndependentSetting != null)
                                 {
                                     PropertyInfo piIndependentSetting = null;                                    
@@ -434,7 +434,7 @@ namespace ProfileManagement
                         // read back from items[0], since the callee may replace it. The return
                         // value must be a boxed int. Any value other than 1 leaves the collection
                         // with no users while Load still reports success.
-                        int iConstructSuccess = (int)methodInfo.Invoke(objCener, items);
+                        int iConstructSuccess = (int)methodInfo.Invoke(objEDS, items);
                         if (iConstructSuccess == 1)
                         {
                             m_objLogger.Trace("Construct EDSUser List Successfully");

@@ -367,7 +367,7 @@ namespace ProfileManagement
                     }
 
                     byte[] bufferSizeByteArray = new byte[8];
-                    long bufferSizeValue = (long)metaDataByteArray.LongLength;
+                    long bufferSizeValue = metaDataByteArray.LongLength;
                     bufferSizeByteArray[7] = (byte)(bufferSizeValue >> 56 & 0xFF);
                     bufferSizeByteArray[6] = (byte)(bufferSizeValue >> 48 & 0xFF);
                     bufferSizeByteArray[5] = (byte)(bufferSizeValue >> 40 & 0xFF);

@@ -147,9 +147,9 @@ public class CProfileManagement : IProfileManagement
 					}
 					objProfileCollection.BioSDKID = 1;
 					objProfileCollection.CustomID = m_objregservice.GetValue
-						(0, m_strTrueSuiteRegistryKey, "CustomId", RegistryValueKind.DWord);
+						((int)RegistryRootKeys.HKLM, m_strTrueSuiteRegistryKey, "CustomId", RegistryValueKind.DWord);
 					objProfileCollection.ProductCode = m_objregservice.GetValue
-						(0, m_strTrueSuiteRegistryKey, "ProductCode", RegistryValueKind.DWord);
+						((int)RegistryRootKeys.HKLM, m_strTrueSuiteRegistryKey, "ProductCode", RegistryValueKind.DWord);
 					// The password is stored on the collection and also passed to Save on its own.
 					objProfileCollection.Password = strpassword;
 					if(UserProfileStatus.Success == 

@@ -806,18 +806,18 @@ namespace ProfileManagement
                         // with a key made the same way. Changing the hash, the encoding or the
                         // order of Cert1 and Cert2 gives a different key, and the existing files
                         // will then fail to decrypt.
-                        string plainText = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert1)));
-                        plainText += Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert2)));
-                        // The salt is built the same way from Cert3 and is always 16 characters
+                        string strKey = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert1)));
+                        strKey += Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert2)));
+                        // The IV is built the same way from Cert3 and is always 16 characters
                         // long. It must stay separate from the key text because
                         // DecryptObjectFromFile takes the two as different arguments.
-                        string salt = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert3)));
+                        string strIV = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert3)));
 
                         CAESEncrypt objEncrypt = new CAESEncrypt();
                         // On success UserCollection is replaced by the decrypted object. It is
                         // still an instance of the type loaded from the assembly, which is why it
                         // can only be read through reflection below.
-                        bReturn = objEncrypt.DecryptObjectFromFile(FilePath, plainText, salt, out UserCollection);
+                        bReturn = objEncrypt.DecryptObjectFromFile(FilePath, strKey, strIV, out UserCollection);
                     }
 
                     if (bReturn)
@@ -1080,12 +1080,12 @@ namespace ProfileManagement
                     {
                         m_objLogger.Trace("Get Credential Success");
                         MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-                        string plainText = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert1)));
-                        plainText += Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert2)));
-                        string salt = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert3)));
+                        string strKey = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert1)));
+                        strKey += Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert2)));
+                        string strIV = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert3)));
 
                         CAESEncrypt objEncrypt = new CAESEncrypt();
-                        bReturn = objEncrypt.DecryptObjectFromFile(FilePath, plainText, salt, out UserCollection);
+                        bReturn = objEncrypt.DecryptObjectFromFile(FilePath, strKey, strIV, out UserCollection);
                     }
 
                     if (bReturn)
@@ -1358,15 +1358,15 @@ namespace ProfileManagement
 
                         MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 
-                        string plainText = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert1)));
+                        string strKey = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert1)));
 
-                        plainText += Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert2)));
+                        strKey += Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert2)));
 
-                        string salt = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert3)));
+                        string strIV = Encoding.ASCII.GetString(md5.ComputeHash(Encoding.ASCII.GetBytes(cert.Cert3)));
 
                         CAESEncrypt objEncrypt = new CAESEncrypt();
 
-                        bReturn = objEncrypt.DecryptObjectFromFile(FilePath, plainText, salt, out UserCollection);
+                        bReturn = objEncrypt.DecryptObjectFromFile(FilePath, strKey, strIV, out UserCollection);
                     }
 
                     if (bReturn)

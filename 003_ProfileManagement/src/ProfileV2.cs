@@ -92,14 +92,14 @@ namespace ProfileManagement
             // Shallow copy of the name fields plus a per-profile Clone, so the copy's profile list
             // is separate and editing a profile in the clone leaves this site's profiles
             // unchanged.
-            WDSWebsiteVersion2 imageClone = (WDSWebsiteVersion2)new WDSWebsiteVersion2();
-            imageClone.Name = Name;
-            imageClone.QLAccountName = QLAccountName;
+            WDSWebsiteVersion2 websiteClone = new WDSWebsiteVersion2();
+            websiteClone.Name = Name;
+            websiteClone.QLAccountName = QLAccountName;
 
             foreach (WDSProfileVersion2 profile in m_lstProfiles)
-                imageClone.m_lstProfiles.Add(profile.Clone());
+                websiteClone.m_lstProfiles.Add(profile.Clone());
 
-            return imageClone;
+            return websiteClone;
         }
 
         #endregion
@@ -123,7 +123,7 @@ namespace ProfileManagement
                     if (profile.UserID.ToLower()
                         == strProfileName.ToLower())
                     {
-                        objProfile_out = (WDSProfileVersion2)profile;
+                        objProfile_out = profile;
                         nResult = 1;
                         break;
                     }
@@ -234,7 +234,7 @@ namespace ProfileManagement
                     if (profile.UserID.ToLower()
                         == QLAccountName.ToLower())
                     {
-                        objProfile_out = (WDSProfileVersion2)profile;
+                        objProfile_out = profile;
                         nResult = 1;
                         break;
                     }
@@ -498,7 +498,7 @@ namespace ProfileManagement
 
                     if (bCheckResult)
                     {
-                        objUser_out = (QLIconUserVersion2)user;
+                        objUser_out = user;
                         nResult = 1;
                         break;
                     }
@@ -861,7 +861,7 @@ namespace ProfileManagement
         // Clone this object
         public Object Clone()
         {
-            QLIconUserVersion2 user = (QLIconUserVersion2) new QLIconUserVersion2();
+            QLIconUserVersion2 user = new QLIconUserVersion2();
             user.MajorVersion = MajorVersion;
             user.MinorVersion = MinorVersion;
             user.SID = SID;
@@ -898,7 +898,7 @@ namespace ProfileManagement
                     if (qlIcon.QLIconUri.ToLower()
                         == strQLIconUri.ToLower())
                     {
-                        objQLIcon_out = (QLIconVersion2)qlIcon;
+                        objQLIcon_out = qlIcon;
                         nResult = 1;
                         break;
                     }
@@ -1260,7 +1260,7 @@ namespace ProfileManagement
                 {
                     if (objLockedItem.ItemPath.ToLower() == strItemName.ToLower())
                     {
-                        objLockedItem_out = (FLDSItemInfoVersion2)objLockedItem;
+                        objLockedItem_out = objLockedItem;
                         nResult = 1;
                         break;
                     }
@@ -1400,7 +1400,7 @@ namespace ProfileManagement
 
                     if (bCheckResult)
                     {
-                        objUser_out = (FLDSUserVersion3)user;
+                        objUser_out = user;
                         nResult = 1;
                         break;
                     }

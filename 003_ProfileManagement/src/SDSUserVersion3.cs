@@ -216,7 +216,7 @@ namespace ProfileManagement
                     {
                         // Returns the stored object itself, so changes made to it through the
                         // caller alter this user's list.
-                        objWebShortcut_out = (SDSWebShortcutVersion3)objWebShortcutTemp;
+                        objWebShortcut_out = objWebShortcutTemp;
                         intResult = 1;
                         break;
                     }
@@ -282,7 +282,7 @@ namespace ProfileManagement
             // Shortcuts with a null or empty URL are rejected with 0; duplicates are accepted.
             if (IsValidWebShortcut(objWebShortcut) == 1)
             {
-                m_lstWebShortcuts.Add((SDSWebShortcutVersion3)objWebShortcut);
+                m_lstWebShortcuts.Add(objWebShortcut);
                 intResult = 1;
             }
 
@@ -313,7 +313,7 @@ namespace ProfileManagement
             {
                 foreach (SDSWebShortcutVersion3 objWebShortcutTemp in m_lstWebShortcuts)
                 {
-                    lstWebShortcut_out.Add((SDSWebShortcutVersion3)objWebShortcutTemp);
+                    lstWebShortcut_out.Add(objWebShortcutTemp);
                 }
                 intResult = 1;
             }
