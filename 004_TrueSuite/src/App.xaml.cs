@@ -28,10 +28,10 @@ namespace TrueSuite
                 do
                 {
                     previous = styleChangedDelegate;
-                    StyleChangedDelegate value2 = (StyleChangedDelegate)Delegate.Combine(previous, value);
+                    StyleChangedDelegate combined = (StyleChangedDelegate)Delegate.Combine(previous, value);
                     // The exchange only succeeds if the field still holds the value read at the
                     // start of this pass; otherwise the loop retries with the newer value.
-                    styleChangedDelegate = Interlocked.CompareExchange(ref OnStyleChanged_, value2, previous);
+                    styleChangedDelegate = Interlocked.CompareExchange(ref OnStyleChanged_, combined, previous);
                 }
                 while ((object)styleChangedDelegate != previous);
                 return;
@@ -45,8 +45,8 @@ namespace TrueSuite
                 do
                 {
                     previous = styleChangedDelegate;
-                    StyleChangedDelegate value2 = (StyleChangedDelegate)Delegate.Remove(previous, value);
-                    styleChangedDelegate = Interlocked.CompareExchange(ref OnStyleChanged_, value2, previous);
+                    StyleChangedDelegate remaining = (StyleChangedDelegate)Delegate.Remove(previous, value);
+                    styleChangedDelegate = Interlocked.CompareExchange(ref OnStyleChanged_, remaining, previous);
                 }
                 while ((object)styleChangedDelegate != previous);
                 return;

@@ -702,11 +702,11 @@ namespace TrueSuite
                 // Argument 4 holds the browser window handle as a decimal number. Focus goes back
                 // to that window so the user returns to the page that handed over the login. The
                 // flag is then cleared so this happens only once.
-                long Ex = Convert.ToInt64(strParameters[4]);
-                LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, @"hwnd in strParameters :" + Ex.ToString());
-                IntPtr Tx = new IntPtr(Ex);
-                SetForegroundWindow(Tx);
-                BringWindowToTop(Tx);
+                long hwndValue = Convert.ToInt64(strParameters[4]);
+                LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, @"hwnd in strParameters :" + hwndValue.ToString());
+                IntPtr browserHwnd = new IntPtr(hwndValue);
+                SetForegroundWindow(browserHwnd);
+                BringWindowToTop(browserHwnd);
                 _LaunchFromBrowser = false;
             }
             // Cleanup order: the thumbnail thread is stopped and the window is marked closed
@@ -760,7 +760,7 @@ namespace TrueSuite
                 {
                     List<UIElement> elements = new List<UIElement>();
                     List<String> macros = new List<string>();
-                    bool nowebsite = false;
+                    bool hasWebsite = false;
                     foreach (ShortcutItem shortcut in QuickLaunchList)
                     {
 
@@ -775,7 +775,7 @@ namespace TrueSuite
                                 {
                                     macros.Add(shortcut.UriString);
                                     elements.Add(shortcut.GetPrintElement());
-                                    nowebsite = true;
+                                    hasWebsite = true;
                                 }
 
                         }
@@ -820,7 +820,7 @@ namespace TrueSuite
                             paginator.AddElement(element);
 
                         // Initiate printing
-                        if (nowebsite)
+                        if (hasWebsite)
                             printDialog.PrintDocument(paginator, Title);
                     }
                     System.Windows.Application.Current.MainWindow.FlowDirection = temdir;
@@ -1002,7 +1002,7 @@ namespace TrueSuite
                     LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, @"Not Enrolled");
                 }
             }
-            else if (iRet == 273)
+            else if (iRet == (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_ENROLLMENT_NOT_ALLOWED)
             {
                 LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, @"-CheckIsUserEnrolled");
 
@@ -1507,14 +1507,12 @@ namespace TrueSuite
                             IntPtr hWnd = GetForegroundWindow();
                             if (mainWindow._HwndSource.Handle == hWnd)
                             {
-                                //TD18211
                                 LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, @"Applicatin has focus, so start enrollment immediately");
                                 mainWindow._QuickLaunchEnrollment._HandControl.RightIndex.FingerStatus = FingerStatus.FingerEnrolling;
                                 mainWindow._DefaultFingerIndex = true;
                             }
                             else
                             {
-                                //TD18211
                                 LogFile.LogLine(LogFile.LogLevel.LogLevel_Trace, @"Applicatin has no focus, so prompt user to click appliation to let application get focuss");
                                 mainWindow._QuickLaunchEnrollment._ResumeBorder.Visibility = Visibility.Visible;
                                 mainWindow._QuickLaunchEnrollment._EnrollmentSuccessBorder.Visibility = Visibility.Collapsed;
@@ -1607,7 +1605,6 @@ namespace TrueSuite
             if (this._QuickLaunchEnrollment._ResumeBorder.Visibility == Visibility.Visible)
             {
                 this._QuickLaunchEnrollment._ResumeBorder.Visibility = Visibility.Collapsed;
-                //TD18211
                 this._QuickLaunchEnrollment._HandControl.RightIndex.FingerStatus = FingerStatus.FingerEnrolling;
                 this._QuickLaunchEnrollment._Enrollment.Visibility = Visibility.Visible;
             }

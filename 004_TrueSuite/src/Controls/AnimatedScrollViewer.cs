@@ -77,7 +77,7 @@ namespace TrueSuite.Controls
             _bIsAnimating = false;
             if (_animationCompleted != null)
             {
-                _animationCompleted((double)HorizontalOffset, (double)VerticalOffset);
+                _animationCompleted(HorizontalOffset, VerticalOffset);
             }
         }
 

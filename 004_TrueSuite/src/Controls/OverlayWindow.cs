@@ -118,8 +118,7 @@ namespace TrueSuite.Controls
             if (elem != null)
             {
                 elem.Measure(constraint);
-                Size desiredSize = elem.DesiredSize;
-                ret.Height = Math.Min(desiredSize.Height, constraint.Height);
+                ret.Height = Math.Min(elem.DesiredSize.Height, constraint.Height);
                 ret.Width = Math.Min(elem.DesiredSize.Width, constraint.Width);
             }
             return ret;
@@ -134,14 +133,14 @@ namespace TrueSuite.Controls
             DependencyObject tempParent = VisualTreeHelper.GetParent(o);
             if (tempParent == null)
             {
-                FrameworkElement failwt = o as FrameworkElement;
-                if (failwt != null)
+                FrameworkElement element = o as FrameworkElement;
+                if (element != null)
                 {
-                    if (failwt is Window)
-                        window = failwt as Window;
-                    else if (failwt.Parent != null)
+                    if (element is Window)
+                        window = element as Window;
+                    else if (element.Parent != null)
                     {
-                        window = GetParentWindow(failwt.Parent);
+                        window = GetParentWindow(element.Parent);
                     }
                 }
             }

@@ -48,13 +48,12 @@ namespace TrueSuite.Controls
         {
             // Only site-like items qualify. Actions, applications and folders never do, even with
             // an identity card, and an empty default username also rules an item out.
-            var result = (item != null &&
+            return (item != null &&
                                 item.Kind != ShortcutKind.Action &&
                                 item.Kind != ShortcutKind.Application &&
                                 item.Kind != ShortcutKind.Folder &&
                                 item.HasIdentityCard &&
                                 !string.IsNullOrEmpty(item.DefaultUsername));
-            return result;
         }
     }
 }

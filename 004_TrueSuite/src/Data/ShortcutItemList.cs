@@ -584,7 +584,7 @@ namespace TrueSuite.Data
                 {
                     DateTime lastAppScan = Settings.Default.LastAppScan;
                     StringBuilder path = new StringBuilder(MAX_PATH);
-                    SHGetSpecialFolderPath(IntPtr.Zero, path, (int)CSIDL_COMMON_PROGRAMS, false);
+                    SHGetSpecialFolderPath(IntPtr.Zero, path, CSIDL_COMMON_PROGRAMS, false);
                     DirectoryInfo f = new DirectoryInfo(@path.ToString());
                     DateTime folderModified = f.LastWriteTime;
 
@@ -906,7 +906,7 @@ namespace TrueSuite.Data
             ObservableCollection<ShortcutItem> appItems = new ObservableCollection<ShortcutItem>();
 
             StringBuilder path = new StringBuilder(MAX_PATH);
-            SHGetSpecialFolderPath(IntPtr.Zero, path, (int)CSIDL_COMMON_PROGRAMS, false);
+            SHGetSpecialFolderPath(IntPtr.Zero, path, CSIDL_COMMON_PROGRAMS, false);
             DirectoryInfo Directory = new DirectoryInfo(@path.ToString());
             // The search includes subfolders, so links in Start Menu program groups are found too.
             FileInfo[] shortcutInfos = Directory.GetFiles("*.lnk", SearchOption.AllDirectories);

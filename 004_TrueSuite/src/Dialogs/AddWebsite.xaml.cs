@@ -109,15 +109,15 @@ namespace TrueSuite.Dialogs
                     // The label comes from the resource named "EnumCategory" plus the enum name,
                     // for example "EnumCategoryVeriSignVIP". When no such resource exists, the
                     // enum name itself is shown.
-                    string resourceName = Properties.Resources.ResourceManager.GetString("EnumCategory" + kind);
+                    string localizedString = Properties.Resources.ResourceManager.GetString("EnumCategory" + kind);
                     ComboBoxItem item = new ComboBoxItem();
-                    if (string.IsNullOrEmpty(resourceName))
+                    if (string.IsNullOrEmpty(localizedString))
                     {
                         item.Content = kind.ToString();
                     }
                     else
                     {
-                        item.Content = resourceName;
+                        item.Content = localizedString;
                     }
                     item.Tag = kind;
                     _FilterCombo.Items.Add(item);

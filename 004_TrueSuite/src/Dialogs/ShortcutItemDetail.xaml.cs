@@ -103,7 +103,7 @@ namespace TrueSuite.Dialogs
                 bool bypassCheckIsChecked = false;
 
                 // An OTPType of 0 hides one-time-password protection for every shortcut.
-                if (Data.TrueAPI.OTPType != 0)
+                if (Data.TrueAPI.OTPType != Data.TrueAPI.UseOTPType.None)
                 {
                     // The list of sites is read from the application folder only once per process,
                     // and the static firstTime flag records that it was read.
@@ -247,7 +247,7 @@ namespace TrueSuite.Dialogs
                 {
                     if (k == Data.ShortcutKind.VeriSignVIP)
                     {
-                        if (Data.TrueAPI.OTPType != 0)
+                        if (Data.TrueAPI.OTPType != Data.TrueAPI.UseOTPType.None)
                         {
                             // A missing "EnumCategory" resource falls back to the enum name. The
                             // Tag keeps the enum value that is read back on save.
@@ -976,7 +976,7 @@ namespace TrueSuite.Dialogs
 
                 // The database event is raised only after every change above has been applied, and
                 // just before the dialog closes.
-                BioLayConvert.FireDataBaseEvent(4, 0);
+                BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                 this.Close();
             }
         }
@@ -1098,7 +1098,7 @@ namespace TrueSuite.Dialogs
                                 this._selectedItem.Delete();
                                 // The event is raised right after this shortcut is deleted and
                                 // before the other entries are cleared.
-                                BioLayConvert.FireDataBaseEvent(4, 0);
+                                BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                                 foreach (Data.ShortcutItem shortcutItem in this._MainWindow.QuickLaunchList)
                                 {
                                     if (shortcutItem.Kind != Data.ShortcutKind.Action &&
@@ -1124,7 +1124,7 @@ namespace TrueSuite.Dialogs
                                 System.Windows.Forms.MessageBoxOptions.RtlReading) == System.Windows.Forms.DialogResult.Yes)
                             {
                                 this._selectedItem.Delete();
-                                BioLayConvert.FireDataBaseEvent(4, 0);
+                                BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                                 foreach (Data.ShortcutItem shortcutItem in this._MainWindow.QuickLaunchList)
                                 {
                                     if (shortcutItem.Kind != Data.ShortcutKind.Action &&
@@ -1150,7 +1150,7 @@ namespace TrueSuite.Dialogs
                                 MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
                             {
                                 this._selectedItem.Delete();
-                                BioLayConvert.FireDataBaseEvent(4, 0);
+                                BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                                 foreach (Data.ShortcutItem shortcutItem in this._MainWindow.QuickLaunchList)
                                 {
                                     if (shortcutItem.Kind != Data.ShortcutKind.Action &&
@@ -1173,7 +1173,7 @@ namespace TrueSuite.Dialogs
                                 MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
                             {
                                 this._selectedItem.Delete();
-                                BioLayConvert.FireDataBaseEvent(4, 0);
+                                BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                                 foreach (Data.ShortcutItem shortcutItem in this._MainWindow.QuickLaunchList)
                                 {
                                     if (shortcutItem.Kind != Data.ShortcutKind.Action &&

@@ -200,7 +200,7 @@ namespace TrueSuite.Dialogs
 
         public static readonly DependencyProperty IsRegisteringProperty =
             DependencyProperty.Register("IsRegistering", typeof(bool), typeof(UserRegistration),
-            new UIPropertyMetadata((bool)(false), OnIsRegisteringChangedCallback));
+            new UIPropertyMetadata(false, OnIsRegisteringChangedCallback));
 
         private static void OnIsRegisteringChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

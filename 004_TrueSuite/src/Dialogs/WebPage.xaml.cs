@@ -35,7 +35,6 @@ namespace TrueSuite.Dialogs
             // Windows Forms control.
             _webBrowser = new System.Windows.Forms.WebBrowser();
 
-            //QT#67319
             _webBrowser.AllowWebBrowserDrop = false;
             // Turns off dropping files onto the page, the context menu, script error pop-ups, and
             // browser keyboard shortcuts.

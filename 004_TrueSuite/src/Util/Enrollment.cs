@@ -83,7 +83,7 @@ namespace TrueSuite.Util
                     break;
             }
         }
-        //QT#52602 to Unregister callback 
+        //to Unregister callback 
          public static void Destroy()
         {
             if (_pVid != IntPtr.Zero)
@@ -256,13 +256,13 @@ namespace TrueSuite.Util
                         case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_USER_CANCELLED_ENROLLMENT:
                             ret = Enrollment.EnrollReslt.Failed;
                             break;
-                        // The raw codes 270 and 273 both count as biometrics not allowed. A
+                        // The codes 270 and 273 both count as biometrics not allowed. A
                         // duplicate or a user-cancelled result is reported as Failed, not as
                         // Duplicate or Cancelled.
-                        case 270:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_BIOFUNCTION_NOT_AVAILABLE:
                             ret = Enrollment.EnrollReslt.BiometricNotAllowed;
                             break;
-                        case 273:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_ENROLLMENT_NOT_ALLOWED:
                             ret = Enrollment.EnrollReslt.BiometricNotAllowed;
                             break;
                         case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_OPERATION_CANCELED:
@@ -293,10 +293,10 @@ namespace TrueSuite.Util
                         case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_USER_CANCELLED_ENROLLMENT:
                             ret = Enrollment.EnrollReslt.Failed;
                             break;
-                        case 270:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_BIOFUNCTION_NOT_AVAILABLE:
                             ret = Enrollment.EnrollReslt.BiometricNotAllowed;
                             break;
-                        case 273:
+                        case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_ENROLLMENT_NOT_ALLOWED:
                             ret = Enrollment.EnrollReslt.BiometricNotAllowed;
                             break;
                         case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_OPERATION_CANCELED:
@@ -368,7 +368,7 @@ namespace TrueSuite.Util
             switch (uiMessage)
             {
                 case (uint)BioLayConvert.TM_MSG.TM_MSG_SAMPLING_DETAIL:
-                    switch (((uint)wParam.ToUInt32()))
+                    switch (wParam.ToUInt32())
                     {
                         case (uint)BioLayConvert.teTM_SAMPLING_DETAIL.TM_FP_GOOD_QUALITY:
                             // The count of good swipes is what moves the progress bar. Bad swipes
@@ -412,7 +412,7 @@ namespace TrueSuite.Util
                     }
                     break;
                 case (uint)BioLayConvert.TM_MSG.TM_MSG_ACTION_REQUEST:
-                    switch (((uint)wParam.ToUInt32()))
+                    switch (wParam.ToUInt32())
                     {
                         case (uint)BioLayConvert.teTM_ACTION_REQUEST.TM_ACTION_REQ_GOOD_SWIPES_COUNT:
                         case (uint)BioLayConvert.teTM_ACTION_REQUEST.TM_ACTION_REQ_SWIPE_FINGER_AGAIN:
@@ -458,7 +458,7 @@ namespace TrueSuite.Util
                     break;
 
                 case (uint)BioLayConvert.TM_MSG.TM_MSG_OPERATION_RESULT:
-                    switch (((uint)wParam.ToUInt32()))
+                    switch (wParam.ToUInt32())
                     {
                         case (uint)BioLayConvert.teTM_BIO_OPERATION_RESULT.TM_OPT_RESULT_OPERATION_START:
                             if (OnEnrollmentStarted != null)
@@ -470,11 +470,11 @@ namespace TrueSuite.Util
                             break;
                         case (uint)BioLayConvert.teTM_BIO_OPERATION_RESULT.TM_OPT_RESULT_OPERATION_END:
 
-                            // For the END event, lParam carries the service's result code. The raw
+                            // For the END event, lParam carries the service's result code. The
                             // code 266 maps to Duplicate.
-                            switch (((int)lParam.ToInt32()))
+                            switch (lParam.ToInt32())
                             {
-                                case 266:
+                                case (int)BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_DUPLICATE_TEMPLATE:
                                     result = EnrollReslt.Duplicate;
                                     break;
                                 case (int)TrueSuite.Util.BioLayConvert.teTM_FUNCTION_ERROR_DETAIL.TM_ERR_USER_CANCELLED_ENROLLMENT:

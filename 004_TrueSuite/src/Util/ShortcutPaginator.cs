@@ -61,8 +61,7 @@ namespace TrueSuite.Util
 
         private WrapPanel _CreateNewPage()
         {
-            WrapPanel newPage = new WrapPanel();
-            return newPage;
+            return new WrapPanel();
         }
 
         public override DocumentPage GetPage(int pageNumber)

@@ -527,7 +527,7 @@ namespace TrueSuite.Controls.Hand
                     }
                     else if ((status == FingerStatus.FingerUnenrolled) && ((FingerStatus)e.OldValue == FingerStatus.FingerEnrolling))
                     {
-                        // Don't add any pending icon (TS-123).
+                        // Don't add any pending icon.
                         fingerControl._ItemToAddAfterEnrollment = null;
                         fingerControl._DragSourceFinger = null;
                     }

@@ -44,8 +44,7 @@ namespace TrueSuite.Controls.Hand
             // format. The result is a new object, not the instance held in any list.
             string str = obj.GetData(this.SupportedFormat) as string;
             System.Xml.Serialization.XmlSerializer xml = new System.Xml.Serialization.XmlSerializer(typeof(ShortcutItem));
-            ShortcutItem shortcutItem = xml.Deserialize(new StringReader(str)) as ShortcutItem;   
-            return shortcutItem;
+            return xml.Deserialize(new StringReader(str)) as ShortcutItem;
         } 
         
         /// <summary>

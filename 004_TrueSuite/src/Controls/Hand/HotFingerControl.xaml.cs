@@ -262,12 +262,12 @@ namespace TrueSuite.Controls.Hand
                     if (_FingerIconList.Count == 1)
                     {
                         bool unRegist = false;
-                        int result = BioLayConvert.IsHotkeyVacant(2, ConverFingerTypeToHotKeyNum(FingerType), out unRegist);
+                        int result = BioLayConvert.IsHotkeyVacant(BioLayConvert.MOD_CONTROL, ConverFingerTypeToHotKeyNum(FingerType), out unRegist);
                         if (result == 0)
                         {
                             if (unRegist)//this is the first time to register HotKing
                             {
-                                BioLayConvert.ActivateHotkey(ConverFingerTypeToTrayIndex(FingerType), 2, ConverFingerTypeToHotKeyNum(FingerType));
+                                BioLayConvert.ActivateHotkey(ConverFingerTypeToTrayIndex(FingerType), BioLayConvert.MOD_CONTROL, ConverFingerTypeToHotKeyNum(FingerType));
                             }
                         }
                     }
@@ -475,7 +475,7 @@ namespace TrueSuite.Controls.Hand
                 if (_FingerIconList.Count == 0)
                 {
                     bool unRegist = false;
-                    int result = BioLayConvert.IsHotkeyVacant(2, ConverFingerTypeToHotKeyNum(FingerType), out unRegist);
+                    int result = BioLayConvert.IsHotkeyVacant(BioLayConvert.MOD_CONTROL, ConverFingerTypeToHotKeyNum(FingerType), out unRegist);
                     if (result == 0 && unRegist == false)//this hotkey has registered
                     {   //show tip in quicklaunch UI:The shortcut key for QuickLaunch is disabled by other programs!
                         _MainWindow._QuickLaunchEnrollment._DetailViewer.ShowMessage(TrueSuite.Properties.Resources.txtShortcutDisable,

@@ -89,9 +89,9 @@ namespace TrueSuite.Controls.QuickLaunch
             if (shortcut != null)
             {
                 shortcut.Delete();
-                // Notify the database layer after the delete; the arguments (4, 0) are the same at
-                // every delete site in this class.
-                BioLayConvert.FireDataBaseEvent(4, 0);
+                // Notify the database layer after the delete; the arguments (shortcut event, 0) are
+                // the same at every delete site in this class.
+                BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
             }
         }
 
@@ -299,7 +299,7 @@ namespace TrueSuite.Controls.QuickLaunch
                                 MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading) == MessageBoxResult.Yes)
                         {
                             shortcut.Delete();
-                            BioLayConvert.FireDataBaseEvent(4, 0);
+                            BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
 
                             if (OnItemDeleted != null)
                                 OnItemDeleted();
@@ -315,7 +315,7 @@ namespace TrueSuite.Controls.QuickLaunch
                                MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading) == MessageBoxResult.Yes)
                         {
                             shortcut.Delete();
-                            BioLayConvert.FireDataBaseEvent(4, 0);
+                            BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
 
                             if (OnItemDeleted != null)
                                 OnItemDeleted();
@@ -331,7 +331,7 @@ namespace TrueSuite.Controls.QuickLaunch
                         if (MessageBox.Show(Properties.Resources.txtConfirmHide, Properties.Settings.Default.AppPEFullName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                         {
                             shortcut.Delete();
-                            BioLayConvert.FireDataBaseEvent(4, 0);
+                            BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
 
                             if (OnItemDeleted != null)
                                 OnItemDeleted();
@@ -344,7 +344,7 @@ namespace TrueSuite.Controls.QuickLaunch
                         if (MessageBox.Show(Properties.Resources.txtConfirmHide, Properties.Settings.Default.AppFullName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                         {
                             shortcut.Delete();
-                            BioLayConvert.FireDataBaseEvent(4, 0);
+                            BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
 
                             if (OnItemDeleted != null)
                                 OnItemDeleted();
@@ -580,7 +580,7 @@ namespace TrueSuite.Controls.QuickLaunch
                     {
                         // Start with no import flags; each checked box in the pass phrase dialog
                         // adds its flag. If neither box is checked, the call receives 0.
-                        int ImportFlags = (int)0;
+                        int ImportFlags = 0;
                         int LastImportResult = 0;
                         if (PassPhraseDlg._ReplaceExistingWebsitesChk.IsChecked == true)
                         {
@@ -686,7 +686,7 @@ namespace TrueSuite.Controls.QuickLaunch
                             {
                                 _MainWindow.QuickLaunchList.Enrollment_OnShortcutListChanged();
 
-                                BioLayConvert.FireDataBaseEvent(4, 0);
+                                BioLayConvert.FireDataBaseEvent((uint)BioLayConvert.TS_DATABASE_EVENT_TYPE.TS_DATABASE_EVENT_TYPE_SHORTCUT, 0);
                             }
                         }
                     }
