@@ -634,6 +634,7 @@ namespace ProfileManagement
                             cs = new CryptoStream(ms, Encryptor, CryptoStreamMode.Read);
 
                             BinaryFormatter bf = new BinaryFormatter();
+                            bf.Binder = new CProfileSerializationBinder(typeof(UserProfileCollection).Assembly);
                             UserProfileCollection userprofilecollection = null;
                             try
                             {
@@ -1369,6 +1370,7 @@ namespace ProfileManagement
                         bool bStatus = false;
 
                         //Deserialize the UserProfileCollection object
+                        bf.Binder = new CProfileSerializationBinder(loAssembly, reAssembly, seAssembly, weAssembly, icAssembly);
                         obj_ctsuserprofilecollection = bf.Deserialize(cs);
 
                         if (null != obj_ctsuserprofilecollection)
