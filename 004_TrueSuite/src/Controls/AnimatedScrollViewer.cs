@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
+using System.Windows.Threading;
 
 namespace TrueSuite.Controls
 {
@@ -83,12 +84,14 @@ namespace TrueSuite.Controls
 
         /// <summary>
         /// Sets both targets; each assignment scrolls on its own, horizontal first. A value equal
-        /// to the current one raises no change callback and does not scroll.
+        /// to the current one raises no change callback and does not scroll. The viewer moves at
+        /// its next layout pass, so OnAnimationCompleted is raised after that pass.
         /// </summary>
         public void AnimateScroll(double _HScroll, double _VScroll)
         {
             HScroll = _HScroll;
             VScroll = _VScroll;
+            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new EventHandler(Storyboard_Completed), this, EventArgs.Empty);
         }
     }
 }
