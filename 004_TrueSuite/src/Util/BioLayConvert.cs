@@ -304,7 +304,7 @@ namespace TrueSuite.Util
     internal static extern int AbortEnrollment();
 
     [DllImport("BioLayer.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-    internal static extern int GetHostName(TS_URL ptsUrl, ref TS_DOMAIN ptsDomain);
+    internal static extern int GetHostName(ref TS_URL ptsUrl, ref TS_DOMAIN ptsDomain);
     [DllImport("BioLayer.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
     public static extern bool SetSetting(int SettingType, ref TS_SETTING ptsSetting);
     [DllImport("BioLayer.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
